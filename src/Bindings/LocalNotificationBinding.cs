@@ -1,0 +1,46 @@
+using UnityEngine;
+
+namespace Bindings
+{
+    public class LocalNotificationBinding : MonoBehaviour
+    {
+        public static bool test = true;
+
+        private void OnDestroy()
+        {
+            Utils.ApplicationPauseHelper.ApplicationPausedEvent -= ApplicationPaused;
+        }
+
+        private void Start()
+        {
+            ClearNotifications();
+            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnCityChanged;
+            CrossRoad.GameManager.OnLevelPassed += GameManager_OnCityChanged;
+            Utils.ApplicationPauseHelper.ApplicationPausedEvent += ApplicationPaused;
+        }
+
+        private void GameManager_OnCityChanged(int level)
+        {
+            Debug.LogError("OnLevelPassed");
+            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnCityChanged;
+            PluginManager.RegisterPush();
+        }
+
+        private void ApplicationPaused(bool paused)
+        {
+            Debug.LogError("ApplicationPaused " + paused);
+            if (paused)
+            {
+                CrossRoad.PM.Instance.RegisterNotification();
+            }
+            else
+                ClearNotifications();
+        }
+
+        private void ClearNotifications()
+        {
+            Debug.LogError("ClearNotifications");
+            PluginManager.ClearGameNotifications();
+        }
+    }
+}

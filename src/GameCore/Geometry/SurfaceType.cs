@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace GameCore.Geometry
+{
+    public enum SurfaceType
+    {
+        Plane,
+        Tiles
+    }
+}

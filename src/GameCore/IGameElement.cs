@@ -1,0 +1,13 @@
+namespace GameCore
+{
+    public interface IGameElement
+    {
+        void OnWillShow();
+
+        void OnShown();
+
+        void OnHidden();
+
+        void OnWillHide();
+    }
+}

@@ -1,0 +1,56 @@
+namespace GameCore.Layers
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Every check passes only if all the listed layers are in the mask. An empty list returns
+    /// true.
+    /// </summary>
+    public static class LayersUtility
+    {
+        public static bool Include(LayerMask mask, params string[] layerNames)
+        {
+            for (int i = 0; i < layerNames.Length; i++)
+            {
+                // An unknown name gives -1, and C# shifts by (-1 & 31) = 31, so bit 31 is tested.
+                int layerValue = 1 << LayerMask.NameToLayer(layerNames[i]);
+                if ((mask.value & layerValue) == 0) return false;
+            }
+            return true;
+        }
+
+        public static bool Include(LayerMask mask, params int[] layers)
+        {
+            for (int i = 0; i < layers.Length; i++)
+            {
+                int layerValue = 1 << layers[i];
+                if ((mask.value & layerValue) == 0) return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Extension-method forms with the same rules as Include.
+        /// </summary>
+        public static bool IncludeLayers(this LayerMask mask, params string[] layerNames)
+        {
+            for (int i = 0; i < layerNames.Length; i++)
+            {
+                int layerValue = 1 << LayerMask.NameToLayer(layerNames[i]);
+                if ((mask.value & layerValue) == 0) return false;
+            }
+            return true;
+        }
+
+        public static bool IncludeLayers(this LayerMask mask, params int[] layers)
+        {
+            for (int i = 0; i < layers.Length; i++)
+            {
+                int layerValue = 1 << layers[i];
+                if ((mask.value & layerValue) == 0) return false;
+            }
+            return true;
+        }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace GameCore.Math.Interpolations
+{
+    internal interface IInterpolate
+    {
+        double? Interpolate(double p);
+    }
+}

@@ -1,0 +1,9 @@
+namespace GameCore.SerializationSpace
+{
+    internal interface ISerializeUnit
+    {
+        object Serialize();
+
+        void Deserialize(object data);
+    }
+}
