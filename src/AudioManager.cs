@@ -61,13 +61,13 @@ public class AudioManager : MonoBehaviour {
 				plane.Play();
 				break;
 			case Sounds.collision1:
-				collisions.RandomElement().Play();
+				collisions.PickRandom().Play();
 				break;
 			case Sounds.explosion1:
-				explosions.RandomElement().Play();
+				explosions.PickRandom().Play();
 				break;
 			case Sounds.carsStart:
-				carsStart.RandomElement().Play();
+				carsStart.PickRandom().Play();
 				break;
 			case Sounds.rampage:
 				if (!rampage.isPlaying)

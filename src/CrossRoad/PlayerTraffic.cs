@@ -194,7 +194,7 @@ namespace CrossRoad
 
 			direction = (lane.end.transform.position - lane.start.transform.position).normalized;
 
-			v.Spawn(this, lane.start.transform.position, direction, laneData.Speed, "Vehicle", isElastic: true);
+			v.Spawn(this, lane.start.transform.position, direction, laneData.Speed, "Vehicle", isPlayer: true);
 			v.DestroyAfterDistance(300f);
 			lastSpawnedCar = v;
 			carToSpawn = VehiclesContainer.Ins.GetPlayerCar().GetComponent<Vehicle>();

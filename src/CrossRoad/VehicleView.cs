@@ -112,7 +112,7 @@ namespace CrossRoad
                 }
             }
 
-            normalModel.GetComponentInChildren<BoxCollider>().enabled = false;
+            normalModel.GetComponentInChildren<BoxCollider>(true).enabled = false;
             Destroy(GetComponent<Rigidbody>());
 
             StopCoroutine(DestroyCoro());

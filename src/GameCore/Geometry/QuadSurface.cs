@@ -6,7 +6,7 @@ namespace GameCore.Geometry
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using Ex = GameCore.Extensions.Methods;
+    using Ex = GameCore.Host;
     using TU = GameCore.Geometry.TileUtility;
 
     /// <summary>

@@ -45,7 +45,7 @@ namespace GameCore.SerializationSpace {
         /// </summary>
         /// <param name="input">The object to serialize.</param>
         /// <returns>A byte sequence that may be used for deserialization of the specified object.</returns>
-        public static Byte[] Serialize(Object input) {
+        public static Byte[] Serialize(object input) {
             // Null input and serializer errors both return null, so a null result means failure.
             if (input == null) {
                 Debug.LogError("input");
@@ -68,7 +68,7 @@ namespace GameCore.SerializationSpace {
         /// </summary>
         /// <param name="input">The object to serialize.</param>
         /// <returns>A string that may be used for deserialization of the specified object.</returns>
-        public static String SerializeToString(Object input) {
+        public static String SerializeToString(object input) {
             Byte[] Result = Serialize(input);
             // Base64 lets the bytes be stored as text; a null result passes through.
             return Result == null ? null : Convert.ToBase64String(Result);

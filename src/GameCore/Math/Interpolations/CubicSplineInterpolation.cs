@@ -14,7 +14,7 @@ namespace GameCore.Math.Interpolations {
         List<double> lX;
 
         public CubicSplineInterpolation(Double[] _x, Double[] _y) : base(_x, _y, true) {
-            len = X.Length;
+            len = X == null ? 0 : X.Length; // rejected nodes leave X null
             // Fewer than two samples leaves baseset false, so every Interpolate call returns null.
             if(len > 1) {
                 baseset = true; //can interpolate

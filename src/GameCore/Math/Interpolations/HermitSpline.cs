@@ -148,8 +148,8 @@ namespace GameCore.Math.Interpolations
             Vector3 tangent = p1 - p0;
 
             // The tangent is turned about Y in the XZ plane and height is ignored, so a vertical
-            // tangent normalizes to zero. Example: (0,0,1) gives (-1,0,0).
-            Vector3 right = new Vector3(-tangent.z, 0, tangent.x);
+            // tangent normalizes to zero. Example: (0,0,1) gives (1,0,0).
+            Vector3 right = new Vector3(tangent.z, 0, -tangent.x);
             return right.normalized;
         }
 

@@ -1,0 +1,1 @@
+namespace CrossRoad.Tests { [Xunit.CollectionDefinition("Engine", DisableParallelization = true)] public class EngineCollection { } }
