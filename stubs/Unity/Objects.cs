@@ -59,6 +59,7 @@ namespace UnityEngine
             return ReferenceEquals(a, null) ? !Alive(b) : ReferenceEquals(a, b);
         }
 
+        public static T FindObjectOfType<T>() where T : Component => Engine.s_Objects.Where(go => go.activeInHierarchy).Select(go => go.GetComponent<T>()).FirstOrDefault(c => c != null);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, position, rotation);
