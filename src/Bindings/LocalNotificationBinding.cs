@@ -9,6 +9,7 @@ namespace Bindings
         private void OnDestroy()
         {
             Utils.ApplicationPauseHelper.ApplicationPausedEvent -= ApplicationPaused;
+            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnCityChanged;
         }
 
         private void Start()

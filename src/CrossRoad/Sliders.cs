@@ -72,9 +72,9 @@ namespace CrossRoad
 
         void UpdateEnemySliderValues(LaneData data)
         {
-            min.value = (float)Math.Round(data.minInterval, 2);
+            min.SetValueWithoutNotify((float)Math.Round(data.minInterval, 2));
             minText.text = "Min: " + string.Format("{0:0.0#}", data.minInterval);
-            max.value = (float)Math.Round(data.maxInterval, 2);
+            max.SetValueWithoutNotify((float)Math.Round(data.maxInterval, 2));
             maxText.text = "Max: " + string.Format("{0:0.0#}", data.maxInterval);
 
             speed.value = (float)Math.Round(data.Speed, 2);

@@ -226,13 +226,18 @@ namespace UnityEngine.UI
             }
         }
 
-        void Set(float input)
+        public void SetValueWithoutNotify(float input) => Set(input, false);
+
+        void Set(float input, bool notify = true)
         {
             float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
             if (m_Value != v)
             {
                 m_Value = v;
-                onValueChanged.Invoke(v);
+                if (notify)
+                {
+                    onValueChanged.Invoke(v);
+                }
             }
         }
     }

@@ -28,9 +28,7 @@ namespace CrossRoad.Tests
             return hit;
         }
 
-        // CubicSplineInterpolation is internal to the library; it is reached as its base class.
-        static Interpolation Cubic(double[] x, double[] y) => (Interpolation)Activator.CreateInstance(
-            typeof(Interpolation).Assembly.GetType("GameCore.Math.Interpolations.CubicSplineInterpolation"), x, y);
+        static Interpolation Cubic(double[] x, double[] y) => new CubicSplineInterpolation(x, y);
 
         // A 4 by 4 tile grid: 25 tiles; tile k of the first row (k < 4) has its centre at (k - 1, 0, 0.5).
         static QuadSurfaceData Tiles(params int[] cuts)

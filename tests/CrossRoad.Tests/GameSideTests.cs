@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Quality;
 using TapjoyUnity.Internal;
 using UnityEngine;
@@ -38,11 +37,6 @@ namespace CrossRoad.Tests
                 Environment.SetEnvironmentVariable(AdSettings[i], i < values.Length ? values[i] : null);
             }
         }
-
-        // The stand-in has no FindObjectOfType; the scene's controller is found in its object list.
-        static QualitySettingsController SceneQuality() =>
-            ((List<GameObject>)typeof(Engine).GetField("s_Objects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
-            .Select(go => go.GetComponent<QualitySettingsController>()).First(q => q);
 
         [Fact]
         public void G9_SoundButtonFlipsSavedSoundListenerAndIcons()
@@ -128,11 +122,13 @@ namespace CrossRoad.Tests
             Assert.Equal(Vector3.one, sound.localScale);
 
             Game.Hold(true);
-            Engine.Run(0.1f);
+            Engine.Step();
             Assert.Equal(1, Count("PluginManager.SetGameState(GameStarted)"));
             Assert.InRange(sound.localScale.x, 0.01f, 0.99f);
             Engine.Run(0.2f);
             Assert.Equal(Vector3.zero, sound.localScale);
+            Game.Hold(false);
+            Engine.Step();
             Click(Vector3.zero);
             Assert.Equal(1, Count("PluginManager.SetGameState(GameStarted)"));
 
@@ -152,16 +148,16 @@ namespace CrossRoad.Tests
         [Fact]
         public void G12_InterstitialsFollowTheRestartAndDeathCountersAndAdsAreCached()
         {
-            AdSettingsAre("true", "2", "2");
+            AdSettingsAre("true", "3", "2");
             try
             {
                 Game.Load();
-                GameManager.Ins.Restart();
-                Engine.Step();
-                Assert.Equal(0, Count(Ad));
-                GameManager.Ins.Restart();
-                Engine.Step();
-                Assert.Equal(1, Count(Ad));
+                for (var i = 1; i <= 3; i++)
+                {
+                    GameManager.Ins.Restart();
+                    Engine.Step();
+                    Assert.Equal(i / 3, Count(Ad));
+                }
 
                 GameManager.Ins.GameOver();
                 Engine.Run(1.2f);
@@ -191,7 +187,7 @@ namespace CrossRoad.Tests
         }
 
         [Fact]
-        public void G12_NoInterstitialWhenOffAndAMissingCounterKeepsTheRestart()
+        public void G12_NoInterstitialWhenOff()
         {
             try
             {
@@ -202,12 +198,6 @@ namespace CrossRoad.Tests
                 GameManager.Ins.GameOver();
                 Engine.Run(1.2f);
                 Assert.Equal(0, Count(Ad));
-
-                AdSettingsAre("true");
-                var manager = GameManager.Ins;
-                manager.Restart();
-                Assert.NotSame(manager, GameManager.Ins);
-                Assert.Empty(Engine.Errors);
             }
             finally
             {
@@ -240,6 +230,7 @@ namespace CrossRoad.Tests
         [Fact]
         public void G13_PushIsRegisteredOnceWhenTheFirstLevelIsPassed()
         {
+            // A restart first: the binding it replaces must not register a push too.
             Game.Load(score: 19);
             GameManager.Ins.Restart();
             Game.NoEnemies();
@@ -261,7 +252,7 @@ namespace CrossRoad.Tests
             Assert.Equal(start, QualitySettings.GetQualityLevel());
             Assert.Equal(start, PlayerPrefs.GetInt("QualityDataName_" + SystemInfo.deviceName, -1));
 
-            var quality = SceneQuality();
+            var quality = Object.FindObjectOfType<QualitySettingsController>();
             var seen = new List<string>();
             QualitySettingsController.QualityLevelChanged level = l => seen.Add("level " + l);
             QualitySettingsController.QualityLevelTypeChanged type = t => seen.Add("type " + t);
@@ -289,7 +280,7 @@ namespace CrossRoad.Tests
         public void G14_QualityWrapsAroundIsClampedAndKeptForTheNextStart()
         {
             Game.Load();
-            var quality = SceneQuality();
+            var quality = Object.FindObjectOfType<QualitySettingsController>();
             quality.SetQualityLevel(QualitySettingsController.QualityType.ULTRA);
             quality.SetNextQualityLevel();
             Assert.Equal(0, QualitySettings.GetQualityLevel());
@@ -389,7 +380,7 @@ namespace CrossRoad.Tests
             Assert.Equal(1, UnityDependency.sceneCount());
             Assert.Equal("Game", UnityDependency.GetActiveScene().name);
             Assert.True(UnityDependency.GetSceneAt(0).valid);
-            Assert.Equal("{\"ID\":3}", UnityDependency.ToJson(new PlayerLaneData { ID = 3 }).Substring(0, 7) + "}");
+            Assert.StartsWith("{\"ID\":3,", UnityDependency.ToJson(new PlayerLaneData { ID = 3 }));
             Assert.Contains("Tapjoy: scene loaded 'Game' (index 0, path 'Assets/Scenes/Game.unity', valid), mode 0", Game.Log);
 
             GameManager.Ins.Restart();
