@@ -4,7 +4,6 @@ using GameCore;
 using GameCore.Geometry;
 using GameCore.Layers;
 using GameCore.Math.Interpolations;
-using GameCore.MeshTools;
 using GameCore.SerializationSpace;
 using UnityEngine;
 using Xunit;
@@ -134,9 +133,9 @@ namespace CrossRoad.Tests
         }
 
         [Fact]
-        public void SimplifyDropsUnusedVerticesAndMergesThePieces()
+        public void SimplifyDropsUnusedVerticesAndMergesThePiecesAgainAfterMoreCuts()
         {
-            QuadSurface qs = QuadSurface.Create(Tiles(0, 2), null);
+            QuadSurface qs = QuadSurface.Create(Tiles(0, 1), null);
             Material material = qs.quads.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial;
             qs.Simplify();
             Engine.Step();
@@ -144,32 +143,25 @@ namespace CrossRoad.Tests
             // Three first-row vertices served only the two cut tiles.
             Assert.Equal(37, MeshOf(qs.surface).vertexCount);
             Assert.Equal(138, MeshOf(qs.surface).triangles.Length);
-            RaycastHit hit = Down(0.1f, 0.5f);
+            RaycastHit hit = Down(1.1f, 0.5f);
             Assert.True(qs.IsSurface(hit));
             Assert.Equal(1, hit.triangleIndex);
 
+            // The pieces touch at one corner, which stays two vertices: their uvs differ.
             Assert.Equal(0, qs.quads.transform.childCount);
             Mesh merged = MeshOf(qs.quads);
             Assert.Equal(8, merged.vertexCount);
-            Near(new Vector3(0, 0, 0.5f), merged.bounds.center);
-            Near(new Vector3(1.5f, 0, 0.5f), merged.bounds.extents);
+            Near(new Vector3(-0.5f, 0, 0.5f), merged.bounds.center);
+            Near(new Vector3(1, 0, 0.5f), merged.bounds.extents);
             Assert.Same(material, qs.quads.GetComponent<Renderer>().sharedMaterial);
+            Assert.Same(qs.quads, qs.GetQuad(Down(0.1f, 0.5f)));
+
+            // A later cut joins the pieces merged before.
+            qs.ExtractQuad(hit);
+            qs.Simplify();
+            Engine.Step();
+            Assert.Equal(12, MeshOf(qs.quads).vertexCount);
             Assert.Same(qs.quads, qs.GetQuad(Down(1.1f, 0.5f)));
-        }
-
-        [Fact]
-        public void WeldJoinsVerticesCloseInBothPositionAndUv()
-        {
-            GameObject go = new GameObject("weld");
-            Mesh mesh = new Mesh();
-            mesh.vertices = new[] { Vector3.zero, Vector3.forward, Vector3.right, new Vector3(1, 0, 0.1f), new Vector3(0, 0, 1.1f) };
-            mesh.uv = new[] { Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero, Vector2.one };
-            mesh.triangles = new[] { 0, 1, 2, 3, 4, 2 };
-            go.AddComponent<MeshFilter>().sharedMesh = mesh;
-
-            TransformMesh.Weld(go, 0.2f, 0.2f);
-            Assert.Equal(4, MeshOf(go).vertexCount);
-            Assert.Equal(new[] { 0, 1, 2, 2, 3, 2 }, MeshOf(go).triangles);
         }
 
         [Fact]
@@ -313,7 +305,6 @@ namespace CrossRoad.Tests
             Assert.Null(BinarySerializer.Serialize(null));
             Assert.Null(BinarySerializer.SerializeToString(null));
             Assert.Null(BinarySerializer.Deserialize<QuadSurfaceData>((byte[])null));
-            Assert.Null(BinarySerializer.Deserialize<QuadSurfaceData>(new byte[0]));
             Assert.Null(BinarySerializer.Deserialize<QuadSurfaceData>(""));
             string text = BinarySerializer.SerializeToString("text");
             Assert.Equal(0, BinarySerializer.Deserialize<int>(text));

@@ -105,6 +105,23 @@ namespace CrossRoad.Tests
         }
 
         [Fact]
+        public void EnemyLanesGetTheOddCisternAtMostOnceInFourSecondsAndTramLanesTrams()
+        {
+            Game.Load();
+            var container = VehiclesContainer.Ins;
+
+            var cisterns = new List<float>();
+            while (Time.time < 30)
+            {
+                Engine.Step();
+                cisterns.AddRange(Enumerable.Range(0, 20).Where(_ => container.GetRndCar() == container.cisternePrefab).Select(_ => Time.time));
+            }
+            Assert.True(cisterns.Count >= 2);
+            Assert.All(cisterns.Zip(cisterns.Skip(1), (a, b) => b - a), d => Assert.True(d >= 4));
+            Assert.Same(container.tramPrefab, container.GetRndCar(true));
+        }
+
+        [Fact]
         public void EnemyLanesSpawnTheirCarsAtTheirDistanceAndDisabledLanesStayEmpty()
         {
             Game.Load();

@@ -48,8 +48,9 @@ namespace GameCore.MeshTools
         }
 
         /// <summary>
-        /// The object's own mesh, if any, is kept in the result. A new MeshRenderer takes the
-        /// children's material. Children go at the end of the frame.
+        /// The object's own mesh, if any, is kept in the result: after a first QuadSurface.Simplify
+        /// it holds the pieces merged then, and later cuts add new children beside it. A new
+        /// MeshRenderer takes the children's material. Children go at the end of the frame.
         /// </summary>
         public static void CombineMeshes(GameObject go)
         {
@@ -106,7 +107,8 @@ namespace GameCore.MeshTools
 
         /// <summary>
         /// Keeps the triangle order, so triangle indices stay valid. With updateCollider the new
-        /// mesh goes to the object's MeshCollider, added if missing (combined quads have none).
+        /// mesh goes to the object's MeshCollider, added if missing: merged quads lose their
+        /// pieces' colliders, and QuadSurface.GetQuad must still hit them.
         /// </summary>
         public static void Simplify(GameObject go, bool updateCollider)
         {
