@@ -34,7 +34,6 @@ namespace DG.Tweening
         private readonly float duration;
         private Ease ease = Ease.OutQuad;
         private int loops = 1;
-        private bool yoyo;
         private float delay;
         private Action onComplete;
         private float elapsed;
@@ -53,9 +52,7 @@ namespace DG.Tweening
             if (duration <= 0)
             {
                 // A tween of no length sets its value at once; its callback runs on the next frame.
-                from = getter();
-                started = true;
-                setter(evaluate(from, 1));
+                setter(evaluate(getter(), 1));
             }
             TweenRunner.Add(this);
         }
@@ -66,10 +63,10 @@ namespace DG.Tweening
             return this;
         }
 
+        // Yoyo, the one loop type: every second loop runs back.
         public Tweener SetLoops(int loops, LoopType loopType)
         {
-            this.loops = Math.Max(1, loops);
-            yoyo = loopType == LoopType.Yoyo;
+            this.loops = loops;
             return this;
         }
 
@@ -105,14 +102,14 @@ namespace DG.Tweening
             float time = elapsed - delay;
             if (time >= duration * loops)
             {
-                bool backAtStart = yoyo && loops % 2 == 0;
+                bool backAtStart = loops % 2 == 0;
                 setter(evaluate(from, Ease01(backAtStart ? 0 : 1)));
                 Finish();
                 return;
             }
             int loop = (int)(time / duration);
             float t = (time - loop * duration) / duration;
-            if (yoyo && loop % 2 == 1)
+            if (loop % 2 == 1)
             {
                 t = 1 - t;
             }
@@ -122,10 +119,7 @@ namespace DG.Tweening
         private void Finish()
         {
             done = true;
-            if (onComplete != null)
-            {
-                onComplete();
-            }
+            onComplete?.Invoke();
         }
 
         private float Ease01(float t)
@@ -184,10 +178,10 @@ namespace DG.Tweening
             return new Tweener(target, () => target.localScale, v => target.localScale = v, duration,
                 (from, t) =>
                 {
-                    float swing = MathF.Sin(MathF.PI * Math.Max(1, vibrato) * t) * (1 - t);
+                    float swing = MathF.Sin(MathF.PI * vibrato * t) * (1 - t);
                     if (swing < 0)
                     {
-                        swing *= Math.Clamp(elasticity, 0, 1);
+                        swing *= elasticity;
                     }
                     return from + punch * swing;
                 });

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
@@ -18,19 +17,19 @@ namespace Polenter.Serialization
 {
     public sealed class SharpSerializerBinarySettings
     {
-        public bool IncludeAssemblyVersionInTypeName { get; set; } = true;
-        public bool IncludeCultureInTypeName { get; set; } = true;
-        public bool IncludePublicKeyTokenInTypeName { get; set; } = true;
+        public bool IncludeAssemblyVersionInTypeName { get; set; }
+        public bool IncludeCultureInTypeName { get; set; }
+        public bool IncludePublicKeyTokenInTypeName { get; set; }
     }
 
     public sealed class SharpSerializer
     {
-        private readonly TypeNames typeNames;
+        private readonly TypeNames typeNames = new TypeNames();
         private readonly JsonSerializer json;
 
+        // Type names leave out version, culture and public key token, as the one caller's settings ask.
         public SharpSerializer(SharpSerializerBinarySettings settings)
         {
-            typeNames = new TypeNames(settings ?? new SharpSerializerBinarySettings());
             json = JsonSerializer.Create(new JsonSerializerSettings
             {
                 TypeNameHandling = TypeNameHandling.All,
@@ -46,8 +45,8 @@ namespace Polenter.Serialization
             // The root is wrapped with its type name, as JSON alone would not tell an int from a long.
             var root = new JObject
             {
-                ["type"] = data == null ? null : typeNames.Name(data.GetType()),
-                ["value"] = data == null ? JValue.CreateNull() : JToken.FromObject(data, json)
+                ["type"] = typeNames.Name(data.GetType()),
+                ["value"] = JToken.FromObject(data, json)
             };
             using (var writer = new StreamWriter(stream, new UTF8Encoding(false), 1024, true))
             using (var jsonWriter = new JsonTextWriter(writer))
@@ -64,51 +63,20 @@ namespace Polenter.Serialization
             {
                 root = JObject.Load(jsonReader);
             }
-            var typeName = (string)root["type"];
-            if (typeName == null)
-            {
-                return null;
-            }
-            return root["value"].ToObject(typeNames.Find(typeName), json);
+            return root["value"].ToObject(typeNames.Find((string)root["type"]), json);
         }
     }
 
     internal sealed class TypeNames : ISerializationBinder
     {
-        private readonly SharpSerializerBinarySettings settings;
-
-        public TypeNames(SharpSerializerBinarySettings settings)
-        {
-            this.settings = settings;
-        }
-
         public string Name(Type type)
         {
-            string name = type.AssemblyQualifiedName;
-            if (!settings.IncludeAssemblyVersionInTypeName)
-            {
-                name = Regex.Replace(name, @", Version=[^,\]]*", "");
-            }
-            if (!settings.IncludeCultureInTypeName)
-            {
-                name = Regex.Replace(name, @", Culture=[^,\]]*", "");
-            }
-            if (!settings.IncludePublicKeyTokenInTypeName)
-            {
-                name = Regex.Replace(name, @", PublicKeyToken=[^,\]]*", "");
-            }
-            return name;
+            return Regex.Replace(type.AssemblyQualifiedName, @", (Version|Culture|PublicKeyToken)=[^,\]]*", "");
         }
 
         public Type Find(string name)
         {
-            return Type.GetType(name, LoadAssembly, null, true);
-        }
-
-        private static Assembly LoadAssembly(AssemblyName name)
-        {
-            return AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == name.Name)
-                ?? Assembly.Load(name);
+            return Type.GetType(name, true);
         }
 
         public void BindToName(Type serializedType, out string assemblyName, out string typeName)
@@ -119,7 +87,7 @@ namespace Polenter.Serialization
 
         public Type BindToType(string assemblyName, string typeName)
         {
-            return Find(assemblyName == null ? typeName : typeName + ", " + assemblyName);
+            return Find(typeName + ", " + assemblyName);
         }
     }
 

@@ -12,11 +12,8 @@ namespace TapjoyUnity.Internal
 
     public static class ApiBindingAndroid
     {
-        public static bool Installed { get; private set; }
-
         public static void Install()
         {
-            Installed = true;
             Debug.Log("Tapjoy: ApiBindingAndroid.Install");
         }
     }
@@ -49,7 +46,6 @@ namespace TapjoyUnity.Internal.UnityCompat
 {
     public sealed class SceneCompat
     {
-        public readonly object scene;
         public readonly bool valid;
         public readonly int buildIndex;
         public readonly string name;
@@ -57,7 +53,6 @@ namespace TapjoyUnity.Internal.UnityCompat
 
         public SceneCompat(object scene, bool valid, int buildIndex, string name, string path)
         {
-            this.scene = scene;
             this.valid = valid;
             this.buildIndex = buildIndex;
             this.name = name;

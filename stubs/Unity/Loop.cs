@@ -7,7 +7,8 @@
 //   Step(), Run(seconds)    runs one frame, or the frames of that much game time, FixedStep (1/30 s) each
 //   SetMouse(down, pos)     the button and the pointer from the next frame on
 //   PressKey(key)           a key press in the next frame
-//   SendPause(p), SendFocus(f)  OnApplicationPause / OnApplicationFocus to every script
+//   SendPause(p)            OnApplicationPause to every script
+//   SendFocus(f)            OnApplicationFocus to every script
 //   Errors                  the exceptions the scripts threw (logged and swallowed, as in Unity)
 //   LogToConsole            whether Debug writes to the console (logMessageReceived gets all)
 // A frame: pending Awake/OnEnable, Start, mouse messages, Update, Invoke and coroutines, trigger
@@ -34,7 +35,6 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public string method;
-            public Object target;
             public double at;
         }
 
@@ -90,14 +90,10 @@ namespace UnityEngine
             }
         }
 
-        public static void RegisterScene(string name, Action build) => s_Scenes[name] = (s_Scenes.TryGetValue(name, out var s) ? s.index : s_Scenes.Count, build);
+        public static void RegisterScene(string name, Action build) => s_Scenes[name] = (s_Scenes.Count, build);
 
         public static void LoadScene(string name)
         {
-            if (!s_Scenes.ContainsKey(name))
-            {
-                throw new ArgumentException($"No scene '{name}' is registered.");
-            }
             s_Depth++;
             try
             {
@@ -193,11 +189,7 @@ namespace UnityEngine
 
         internal static void RequestLoad(string name)
         {
-            if (!s_Scenes.ContainsKey(name))
-            {
-                Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings.");
-            }
-            else if (s_Depth > 0)
+            if (s_Depth > 0)
             {
                 s_PendingLoad = name;
             }
@@ -237,17 +229,13 @@ namespace UnityEngine
             SceneManager.RaiseLoaded(old, s_Scene);
         }
 
-        internal static void Destroy(Object obj, float t)
+        internal static void Destroy(Object obj)
         {
             if (ReferenceEquals(obj, null) || obj.m_Destroyed)
             {
                 return;
             }
-            if (t > 0)
-            {
-                s_Timers.Add(new Timer { target = obj, at = s_Time + t });
-            }
-            else if (s_Depth > 0)
+            if (s_Depth > 0)
             {
                 s_DestroyQueue.Add(obj);
             }
@@ -304,22 +292,15 @@ namespace UnityEngine
                     g.m_Components.ForEach(c => c.m_Destroyed = true);
                 }
             }
-            else if (obj is Transform)
+            else
             {
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-            }
-            else if (obj is Component c)
-            {
+                var c = (Component)obj;
                 if (c is MonoBehaviour b)
                 {
                     Retire(b);
                 }
                 c.m_Destroyed = true;
                 c.m_GameObject.m_Components.Remove(c);
-            }
-            else
-            {
-                obj.m_Destroyed = true;
             }
         }
 
@@ -343,11 +324,7 @@ namespace UnityEngine
             foreach (Timer t in s_Timers.Where(t => s_Time + 1e-6 >= t.at).ToArray())
             {
                 s_Timers.Remove(t);
-                if (t.target != null)
-                {
-                    Destroy(t.target, 0);
-                }
-                else if (t.owner != null)
+                if (t.owner != null)
                 {
                     Send(t.owner, t.method);
                 }
@@ -448,11 +425,7 @@ namespace UnityEngine
             }
             try
             {
-                object result = m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg });
-                if (result is System.Collections.IEnumerator routine)
-                {
-                    b.StartCoroutine(routine);
-                }
+                m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg });
             }
             catch (Exception e)
             {
@@ -477,7 +450,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27,
         DownArrow = 274
     }
@@ -485,16 +457,14 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
         Ended,
         Canceled
     }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
-        public TouchPhase phase { get; set; }
+        public int fingerId { get; }
+        public TouchPhase phase { get; }
     }
 
     // The mouse only: there are no touches here, as in Unity on a desktop.
@@ -510,8 +480,8 @@ namespace UnityEngine
         public static Vector3 mousePosition => s_Position;
         public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
-        public static bool GetMouseButton(int button) => button == 0 && s_Held;
-        public static bool GetMouseButtonDown(int button) => button == 0 && s_Down;
+        public static bool GetMouseButton(int button) => s_Held;
+        public static bool GetMouseButtonDown(int button) => s_Down;
         public static bool GetKeyDown(KeyCode key) => s_KeysDown.Contains(key);
 
         internal static void BeginFrame()
@@ -534,7 +504,7 @@ namespace UnityEngine
                 Camera cam = Camera.main;
                 if (cam != null && Physics.Raycast(cam.ScreenPointToRay(s_Position), out RaycastHit hit))
                 {
-                    s_MouseTarget = hit.collider.gameObject;
+                    s_MouseTarget = hit.transform.gameObject;
                     Engine.SendTo(s_MouseTarget, "OnMouseDown");
                 }
             }
@@ -542,7 +512,7 @@ namespace UnityEngine
             {
                 Engine.SendTo(s_MouseTarget, "OnMouseDrag");
             }
-            else if (!s_Held && !ReferenceEquals(s_MouseTarget, null))
+            else if (!s_Held)
             {
                 if (s_MouseTarget != null)
                 {
@@ -587,8 +557,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single = 0,
-        Additive = 1
+        Single = 0
     }
 
     public struct Scene
@@ -614,14 +583,7 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => Engine.s_Scene.IsValid() ? 1 : 0;
         public static Scene GetActiveScene() => Engine.s_Scene;
 
-        public static Scene GetSceneAt(int index)
-        {
-            if (index < 0 || index >= sceneCount)
-            {
-                throw new ArgumentException("Index out of range");
-            }
-            return Engine.s_Scene;
-        }
+        public static Scene GetSceneAt(int index) => Engine.s_Scene;
 
         internal static void RaiseUnloaded(Scene scene) => sceneUnloaded?.Invoke(scene);
 

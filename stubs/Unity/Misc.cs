@@ -1,14 +1,11 @@
 // Stands in for Unity: a plain stand-in of the engine, not the engine. PlayerPrefs (kept in a JSON
-// file: PlayerPrefs.FilePath, written at each change), Debug, JsonUtility, QualitySettings,
+// file: PlayerPrefs.FilePath, written at each SetInt), Debug, JsonUtility, QualitySettings,
 // SystemInfo, silent audio, UnityEvents, and the few UI parts the scripts touch. There is no UI ray
 // caster, so the pointer is never over a UI object.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -37,15 +34,7 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value)
         {
-            if (!Data.TryGetValue(key, out int old) || old != value)
-            {
-                Data[key] = value;
-                Write();
-            }
-        }
-
-        static void Write()
-        {
+            Data[key] = value;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(s_Path)));
             File.WriteAllText(s_Path, JsonConvert.SerializeObject(Data, Formatting.Indented));
         }
@@ -54,8 +43,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
-        Warning,
         Log,
         Exception
     }
@@ -77,31 +64,10 @@ namespace UnityEngine
         }
     }
 
-    // Unity's JsonUtility writes the serialized fields: public or [SerializeField], not properties.
+    // Newtonsoft.Json writes a class of public fields as Unity does, and such is all it is handed here.
     public static class JsonUtility
     {
-        static readonly JsonSerializerSettings s_Settings = new JsonSerializerSettings
-        {
-            ContractResolver = new FieldResolver(),
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
-        };
-
-        public static string ToJson(object obj) => obj == null ? "" : JsonConvert.SerializeObject(obj, s_Settings);
-
-        sealed class FieldResolver : DefaultContractResolver
-        {
-            protected override List<MemberInfo> GetSerializableMembers(Type type) => type
-                .GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)))
-                .Cast<MemberInfo>().ToList();
-
-            protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
-            {
-                JsonProperty p = base.CreateProperty(member, memberSerialization);
-                p.Readable = true;
-                return p;
-            }
-        }
+        public static string ToJson(object obj) => JsonConvert.SerializeObject(obj);
     }
 
     public static class QualitySettings
@@ -109,7 +75,7 @@ namespace UnityEngine
         internal static int s_Level;
 
         public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_Level = Mathf.Clamp(index, 0, 5);
+        public static void SetQualityLevel(int index) => s_Level = index;
     }
 
     public static class SystemInfo
@@ -168,31 +134,19 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public abstract class Graphic : MonoBehaviour
-    {
-        [field: SerializeField]
-        public Color color { get; set; } = Color.white;
-    }
-
-    public class Text : Graphic
+    public class Text : MonoBehaviour
     {
         [field: SerializeField]
         public string text { get; set; } = "";
     }
 
-    public class Image : Graphic
+    public class Image : MonoBehaviour
     {
-        [SerializeField]
-        float m_FillAmount = 1;
-
-        public float fillAmount
-        {
-            get => m_FillAmount;
-            set => m_FillAmount = Mathf.Clamp01(value);
-        }
+        [field: SerializeField]
+        public float fillAmount { get; set; } = 1;
     }
 
-    // The value stays within minValue..maxValue; onValueChanged is raised only when it changes.
+    // The value stays within 0..maxValue; onValueChanged is raised only when it changes.
     public class Slider : MonoBehaviour
     {
         public class SliderEvent : UnityEvent<float>
@@ -200,37 +154,20 @@ namespace UnityEngine.UI
         }
 
         [SerializeField]
-        float m_MinValue, m_MaxValue = 1, m_Value;
+        float m_Value;
 
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float value { get => m_Value; set => Set(value); }
 
-        public float minValue
-        {
-            get => m_MinValue;
-            set
-            {
-                m_MinValue = value;
-                Set(m_Value);
-            }
-        }
-
-        public float maxValue
-        {
-            get => m_MaxValue;
-            set
-            {
-                m_MaxValue = value;
-                Set(m_Value);
-            }
-        }
+        [field: SerializeField]
+        public float maxValue { get; set; } = 1;
 
         public void SetValueWithoutNotify(float input) => Set(input, false);
 
         void Set(float input, bool notify = true)
         {
-            float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            float v = Mathf.Clamp(input, 0, maxValue);
             if (m_Value != v)
             {
                 m_Value = v;

@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -37,17 +36,14 @@ namespace UnityEngine
     {
         static int s_NextId;
         readonly int m_Id = ++s_NextId;
-        string m_Name = "";
         internal bool m_Destroyed;
 
-        public virtual string name { get => m_Name; set => m_Name = value; }
+        public virtual string name { get; set; } = "";
         public int GetInstanceID() => m_Id;
         public override int GetHashCode() => m_Id;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Alive(this);
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         internal static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.m_Destroyed;
-        public static implicit operator bool(Object o) => Alive(o);
         public static bool operator !=(Object a, Object b) => !(a == b);
 
         public static bool operator ==(Object a, Object b)
@@ -61,10 +57,9 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Component => Engine.s_Objects.Where(go => go.activeInHierarchy).Select(go => go.GetComponent<T>()).FirstOrDefault(c => c != null);
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, position, rotation);
 
-        public static void Destroy(Object obj, float t = 0) => Engine.Destroy(obj, t);
+        public static void Destroy(Object obj) => Engine.Destroy(obj);
 
         // Keeps the object's root through scene loads.
         public static void DontDestroyOnLoad(Object target)
@@ -125,7 +120,7 @@ namespace UnityEngine
         {
             if (componentType == typeof(RectTransform))
             {
-                return m_Transform as RectTransform ?? ReplaceTransform(new RectTransform());
+                return ReplaceTransform(new RectTransform());
             }
             var c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
@@ -142,8 +137,6 @@ namespace UnityEngine
         {
             Transform old = m_Transform;
             (t.m_LocalPosition, t.m_LocalRotation, t.m_LocalScale, t.m_Parent) = (old.m_LocalPosition, old.m_LocalRotation, old.m_LocalScale, old.m_Parent);
-            t.m_Children.AddRange(old.m_Children);
-            t.m_Children.ForEach(child => child.m_Parent = t);
             if (old.m_Parent != null)
             {
                 old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = t;
@@ -193,9 +186,6 @@ namespace UnityEngine
         public override string name { get => m_GameObject?.name; set => m_GameObject.name = value; }
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 
         // Runs when AddComponent adds the component (not when Instantiate copies it).
@@ -272,7 +262,6 @@ namespace UnityEngine
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
         public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
@@ -299,14 +288,6 @@ namespace UnityEngine
                 if (ReferenceEquals(value, m_Parent))
                 {
                     return;
-                }
-                for (Transform t = value; t != null; t = t.m_Parent)
-                {
-                    if (t == this)
-                    {
-                        Debug.LogError("Setting the parent would make a loop of transforms.");
-                        return;
-                    }
                 }
                 (Vector3 p, Quaternion r, Vector3 s) = (position, rotation, lossyScale);
                 m_Parent?.m_Children.Remove(this);
@@ -350,11 +331,7 @@ namespace UnityEngine
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_Seconds;
 
@@ -364,72 +341,44 @@ namespace UnityEngine
         }
     }
 
-    // A running coroutine: a yielded IEnumerator runs nested inside it, a yielded Coroutine is waited
-    // for, WaitForSeconds waits game time, anything else waits for the next frame.
-    public sealed class Coroutine : YieldInstruction
+    // A running coroutine: WaitForSeconds waits game time, anything else waits for the next frame.
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Routine;
-        readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
         double m_WaitUntil;
-        Coroutine m_WaitFor;
         int m_Frame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
             m_Routine = routine;
-            m_Stack.Push(routine);
         }
 
-        internal bool Ready => m_Frame != Engine.s_Frame && (m_WaitFor == null || m_WaitFor.m_Done) && Engine.s_Time + 1e-6 >= m_WaitUntil;
+        internal bool Ready => m_Frame != Engine.s_Frame && Engine.s_Time + 1e-6 >= m_WaitUntil;
 
         internal void Advance()
         {
             m_Frame = Engine.s_Stepping ? Engine.s_Frame : -1;
-            m_WaitFor = null;
             m_WaitUntil = 0;
-            while (!m_Done)
+            bool more;
+            try
             {
-                IEnumerator e = m_Stack.Peek();
-                bool more;
-                try
-                {
-                    more = e.MoveNext();
-                }
-                catch (Exception ex)
-                {
-                    Engine.Fail(ex);
-                    m_Done = true;
-                    return;
-                }
-                if (m_Done)
-                {
-                    return;
-                }
-                if (!more)
-                {
-                    m_Stack.Pop();
-                    m_Done = m_Stack.Count == 0;
-                    continue;
-                }
-                switch (e.Current)
-                {
-                    case WaitForSeconds w:
-                        m_WaitUntil = Engine.s_Time + w.m_Seconds;
-                        return;
-                    case Coroutine c when !c.m_Done:
-                        m_WaitFor = c;
-                        return;
-                    case Coroutine _:
-                        break;
-                    case IEnumerator nested:
-                        m_Stack.Push(nested);
-                        break;
-                    default:
-                        return;
-                }
+                more = m_Routine.MoveNext();
+            }
+            catch (Exception ex)
+            {
+                Engine.Fail(ex);
+                more = false;
+            }
+            if (!more)
+            {
+                m_Done = true;
+            }
+            else if (m_Routine.Current is WaitForSeconds w)
+            {
+                m_WaitUntil = Engine.s_Time + w.m_Seconds;
             }
         }
     }
@@ -444,16 +393,12 @@ namespace UnityEngine
 
         internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
         {
-            if (original == null)
-            {
-                throw new ArgumentException("The Object you want to instantiate is null.");
-            }
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             if (source == null)
             {
-                var copy = (Object)New(original.GetType());
-                CopyFields(original, copy, map, 0);
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                CopyFields(original, copy, map);
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -463,7 +408,7 @@ namespace UnityEngine
             {
                 var pairs = new List<(Component, Component)>();
                 clone = CopyTree(source, map, pairs);
-                pairs.ForEach(p => CopyFields(p.Item1, p.Item2, map, 0));
+                pairs.ForEach(p => CopyFields(p.Item1, p.Item2, map));
                 clone.name = source.name + "(Clone)";
                 if (parent != null)
                 {
@@ -491,7 +436,7 @@ namespace UnityEngine
             map[source] = go;
             foreach (Component c in source.m_Components)
             {
-                Component copy = c is Transform ? go.m_Transform : (Component)New(c.GetType());
+                Component copy = c is Transform ? go.m_Transform : (Component)Activator.CreateInstance(c.GetType(), true);
                 if (copy != go.m_Transform)
                 {
                     go.Attach(copy);
@@ -508,20 +453,15 @@ namespace UnityEngine
             return go;
         }
 
-        static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
-            ? Activator.CreateInstance(t, true)
-            : RuntimeHelpers.GetUninitializedObject(t);
-
-        static void CopyFields(object from, object to, Dictionary<object, object> map, int depth)
+        static void CopyFields(object from, object to, Dictionary<object, object> map)
         {
             foreach (FieldInfo f in Fields(from.GetType()))
             {
-                f.SetValue(to, Copy(f.GetValue(from), map, depth));
+                f.SetValue(to, Copy(f.GetValue(from), map));
             }
         }
 
-        // As in Unity, a chain of [Serializable] values ends after ten levels.
-        static object Copy(object value, Dictionary<object, object> map, int depth)
+        static object Copy(object value, Dictionary<object, object> map)
         {
             switch (value)
             {
@@ -535,23 +475,19 @@ namespace UnityEngine
                     Array array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
                     for (int i = 0; i < a.Length; i++)
                     {
-                        array.SetValue(Copy(a.GetValue(i), map, depth), i);
+                        array.SetValue(Copy(a.GetValue(i), map), i);
                     }
                     return array;
                 case IList list:
                     var l = (IList)Activator.CreateInstance(value.GetType());
                     foreach (object item in list)
                     {
-                        l.Add(Copy(item, map, depth));
+                        l.Add(Copy(item, map));
                     }
                     return l;
             }
-            if (depth >= 10)
-            {
-                return null;
-            }
-            object data = New(value.GetType());
-            CopyFields(value, data, map, depth + 1);
+            object data = Activator.CreateInstance(value.GetType(), true);
+            CopyFields(value, data, map);
             return data;
         }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
         internal static readonly string[] s_Names = new[] { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" }.Concat(new string[26]).ToArray();
 
         public int value { get; private set; }
-        public static implicit operator int(LayerMask mask) => mask.value;
         public static implicit operator LayerMask(int value) => new LayerMask { value = value };
         public static int NameToLayer(string layerName) => Array.IndexOf(s_Names, layerName);
 
@@ -24,11 +23,7 @@ namespace UnityEngine
             int mask = 0;
             foreach (string name in layerNames)
             {
-                int layer = NameToLayer(name);
-                if (layer >= 0)
-                {
-                    mask |= 1 << layer;
-                }
+                mask |= 1 << NameToLayer(name);
             }
             return mask;
         }
@@ -70,16 +65,6 @@ namespace UnityEngine
         [field: SerializeField]
         public Vector3 size { get; set; } = Vector3.one;
         public override Bounds bounds => WorldBounds(transform, new Bounds(center, size));
-
-        // Added to an object with a mesh, the box fits the mesh.
-        internal override void OnAdded()
-        {
-            Mesh mesh = GetComponent<MeshFilter>()?.sharedMesh;
-            if (mesh != null)
-            {
-                (center, size) = (mesh.bounds.center, mesh.bounds.size);
-            }
-        }
     }
 
     public class MeshCollider : Collider
@@ -137,22 +122,18 @@ namespace UnityEngine
 
     public class Collision
     {
-        internal Collision(Collider collider)
+        internal Collision(GameObject gameObject)
         {
-            this.collider = collider;
+            this.gameObject = gameObject;
         }
 
-        public Collider collider { get; }
-        public GameObject gameObject => collider.gameObject;
+        public GameObject gameObject { get; }
     }
 
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public float distance { get; set; }
         public int triangleIndex { get; internal set; }
-        public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
+        public Transform transform { get; internal set; }
     }
 
     public static class Physics
@@ -164,13 +145,14 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
         {
             hitInfo = default;
+            float nearest = maxDistance;
             bool found = false;
             foreach (Collider c in Colliders())
             {
-                if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Cast(ray, out float d, out int triangle) && d <= maxDistance && (!found || d < hitInfo.distance))
+                if ((layerMask & (1 << c.gameObject.layer)) != 0 && c.Cast(ray, out float d, out int triangle) && (found ? d < nearest : d <= nearest))
                 {
-                    found = true;
-                    hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, triangleIndex = triangle, collider = c };
+                    (found, nearest) = (true, d);
+                    hitInfo = new RaycastHit { triangleIndex = triangle, transform = c.transform };
                 }
             }
             return found;
@@ -232,8 +214,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Engine.SendTo(a.gameObject, "OnCollisionEnter", new Collision(b));
-                    Engine.SendTo(b.gameObject, "OnCollisionEnter", new Collision(a));
+                    Engine.SendTo(a.gameObject, "OnCollisionEnter", new Collision(b.gameObject));
+                    Engine.SendTo(b.gameObject, "OnCollisionEnter", new Collision(a.gameObject));
                 }
             }
         }

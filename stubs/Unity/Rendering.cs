@@ -1,18 +1,13 @@
-// Stands in for Unity: a plain stand-in of the engine, not the engine. Meshes, materials, textures,
-// renderers and cameras hold their data and answer questions about it; nothing is drawn. The camera
-// is one plain perspective projection onto the Screen's pixels.
-using System;
+// Stands in for Unity: a plain stand-in of the engine, not the engine. Meshes, materials, renderers
+// and cameras hold their data and answer questions about it; textures hold no pixels; nothing is
+// drawn. The camera is one plain perspective projection onto the Screen's pixels.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum PrimitiveType
     {
-        Sphere,
-        Capsule,
-        Cylinder,
         Cube,
-        Plane,
         Quad
     }
 
@@ -28,7 +23,6 @@ namespace UnityEngine
         Vector4[] m_Tangents = new Vector4[0];
         [SerializeField]
         internal int[] m_Triangles = new int[0];
-        static readonly Mesh[] s_Primitives = new Mesh[2];
 
         public Vector3[] vertices { get => Copy(m_Vertices); set => m_Vertices = Copy(value); }
         public Vector2[] uv { get => Copy(m_Uv); set => m_Uv = Copy(value); }
@@ -79,14 +73,10 @@ namespace UnityEngine
             m_Normals = n;
         }
 
-        // The shared meshes of CreatePrimitive, one unit across: a quad facing -z, or a cube. A face
+        // The meshes of CreatePrimitive, one unit across: a quad facing -z, or a cube. A face
         // is two triangles wound clockwise as seen from outside.
         internal static Mesh Primitive(bool quad)
         {
-            if (s_Primitives[quad ? 0 : 1] is Mesh mesh)
-            {
-                return mesh;
-            }
             Vector3[] faces = quad
                 ? new[] { Vector3.zero, Vector3.up, Vector3.right }
                 : new[]
@@ -103,9 +93,7 @@ namespace UnityEngine
                 t.AddRange(new[] { v.Count, v.Count + 1, v.Count + 2, v.Count + 3, v.Count + 2, v.Count + 1 });
                 v.AddRange(new[] { n - u - w, n + u - w, n - u + w, n + u + w });
             }
-            mesh = new Mesh { name = quad ? "Quad" : "Cube", vertices = v.ToArray(), triangles = t.ToArray() };
-            mesh.RecalculateNormals();
-            return s_Primitives[quad ? 0 : 1] = mesh;
+            return new Mesh { vertices = v.ToArray(), triangles = t.ToArray() };
         }
     }
 
@@ -131,9 +119,7 @@ namespace UnityEngine
             {
                 if (!m_Own)
                 {
-                    string name = m_Mesh == null ? "" : m_Mesh.name;
                     m_Mesh = m_Mesh == null ? new Mesh() : Instantiate(m_Mesh);
-                    m_Mesh.name = name + " Instance";
                     m_Own = true;
                 }
                 return m_Mesh;
@@ -151,7 +137,7 @@ namespace UnityEngine
         static Material s_Default;
 
         [SerializeField]
-        Material m_Material = s_Default ??= new Material(Shader.Find("Standard")) { name = "Default-Material" };
+        Material m_Material = s_Default ??= new Material(Shader.Find("Standard"));
         bool m_Own;
 
         public Material sharedMaterial
@@ -170,7 +156,7 @@ namespace UnityEngine
             {
                 if (!m_Own)
                 {
-                    m_Material = m_Material == null ? new Material((Shader)null) : new Material(m_Material) { name = m_Material.name + " (Instance)" };
+                    m_Material = m_Material == null ? new Material((Shader)null) : new Material(m_Material);
                     m_Own = true;
                 }
                 return m_Material;
@@ -198,26 +184,19 @@ namespace UnityEngine
 
     public sealed class Shader : Object
     {
-        static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-
-        public static Shader Find(string name) => s_Shaders.TryGetValue(name, out Shader s) ? s : s_Shaders[name] = new Shader { name = name };
+        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
     {
-        Material()
-        {
-        }
-
         public Material(Shader shader)
         {
             this.shader = shader;
-            name = shader == null ? "" : shader.name;
         }
 
         public Material(Material source)
         {
-            (shader, color, mainTexture, name) = (source.shader, source.color, source.mainTexture, source.name);
+            (shader, color, mainTexture) = (source.shader, source.color, source.mainTexture);
         }
 
         [field: SerializeField]
@@ -234,18 +213,13 @@ namespace UnityEngine
 
     public sealed class Texture2D : Texture
     {
-        [SerializeField]
-        Color[] m_Pixels;
-        [SerializeField]
-        int m_Width;
-
         public Texture2D(int width, int height)
         {
-            m_Width = width;
-            m_Pixels = new Color[width * height];
         }
 
-        public void SetPixel(int x, int y, Color color) => m_Pixels[y * m_Width + x] = color;
+        public void SetPixel(int x, int y, Color color)
+        {
+        }
 
         public void Apply()
         {
@@ -254,9 +228,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        [field: SerializeField]
-        public float fieldOfView { get; set; } = 60;
-
         public static Camera main
         {
             get
@@ -278,7 +249,8 @@ namespace UnityEngine
             }
         }
 
-        float Tan => Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+        // Half of the 60° field of view: tan(30°).
+        const float Tan = 0.57735027f;
         float Aspect => (float)Screen.width / Screen.height;
 
         // The direction, in the camera's space, through a screen point, scaled to depth 1.
@@ -303,8 +275,8 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
-        public void Play() => isPlaying = true;
+        public void Play()
+        {
+        }
     }
 }

@@ -225,6 +225,9 @@ namespace CrossRoad.Tests
 
             Engine.SendPause(false);
             Assert.Equal(1, Count("PluginManager.ClearGameNotifications()"));
+            Engine.SendFocus(false);
+            Engine.SendFocus(true);
+            Assert.Equal(2, Count("PluginManager.ClearGameNotifications()"));
         }
 
         [Fact]
