@@ -16,7 +16,7 @@ namespace CrossRoad.Tests
     {
         public GameCoreTests() { Engine.Reset(); }
 
-        static void Near(Vector3 expected, Vector3 actual, float eps = 1e-3f) =>
+        internal static void Near(Vector3 expected, Vector3 actual, float eps = 1e-3f) =>
             Assert.True((expected - actual).magnitude < eps, $"expected {expected}, got {actual}");
 
         static Mesh MeshOf(GameObject go) => go.GetComponent<MeshFilter>().mesh;

@@ -18,9 +18,6 @@ namespace CrossRoad.Tests
 
         static int Count(string line) => Game.Log.Count(l => l == line);
 
-        static void Near(Vector3 expected, Vector3 actual, float eps = 1e-3f) =>
-            Assert.True((expected - actual).magnitude < eps, $"expected {expected}, got {actual}");
-
         // A click where a world point shows on the screen.
         static void Click(Vector3 world)
         {
@@ -305,11 +302,11 @@ namespace CrossRoad.Tests
             Game.Load();
             var follow = CameraFollow.Ins;
             follow.SetTarget(new Vector3(0, 0, 100));
-            Near(new Vector3(0, 80, 145), follow.transform.position);
+            GameCoreTests.Near(new Vector3(0, 80, 145), follow.transform.position);
 
             follow.MoveTo(new Vector3(20, 0, 200), 1);
             Engine.Run(0.5f);
-            Near(new Vector3(10, 80, 195), follow.transform.position);
+            GameCoreTests.Near(new Vector3(10, 80, 195), follow.transform.position);
             Engine.Run(0.6f);
             Assert.Equal(new Vector3(20, 80, 245), follow.transform.position);
 
@@ -344,7 +341,7 @@ namespace CrossRoad.Tests
             Assert.InRange(p.x, 11f, 29f);
 
             Engine.Run(3);
-            Near(new Vector3(10, 7, 10), follow.transform.position, 0.01f);
+            GameCoreTests.Near(new Vector3(10, 7, 10), follow.transform.position, 0.01f);
             Assert.Equal(90, follow.transform.eulerAngles.y, 1);
         }
 
