@@ -158,6 +158,10 @@ namespace CrossRoad
 			{
 				s += ($"{enemyLanes[i].laneData.GetLogs()}");
 			}
+			for (var i = 0; i < cityData.playerLanesData.Count; i++)
+			{
+				s += ($"{cityData.playerLanesData[i].GetLogs()}");
+			}
 
 			return s;
 		}

@@ -77,7 +77,7 @@ namespace CrossRoad
             max.SetValueWithoutNotify((float)Math.Round(data.maxInterval, 2));
             maxText.text = "Max: " + string.Format("{0:0.0#}", data.maxInterval);
 
-            speed.value = (float)Math.Round(data.Speed, 2);
+            speed.SetValueWithoutNotify((float)Math.Round(data.Speed, 2));
             speedText.text = "Speed: " + string.Format("{0:0.0#}", data.Speed);
 
             GameManager.Ins.PrintLogs();
@@ -85,10 +85,10 @@ namespace CrossRoad
 
         void UpdatePlayerSliderValues(PlayerLaneData data)
         {
-            playerIntervalSlider.value = (float)Math.Round(data.Interval, 2);
+            playerIntervalSlider.SetValueWithoutNotify((float)Math.Round(data.Interval, 2));
             playerIntervalText.text = "Inteval: " + string.Format("{0:0.0#}", data.Interval);
 
-            playerSpeed.value = (float)Math.Round(data.Speed, 2);
+            playerSpeed.SetValueWithoutNotify((float)Math.Round(data.Speed, 2));
             playerSpeedText.text = "Speed: " + string.Format("{0:0.0#}", playerSpeed.value);
 
             GameManager.Ins.PrintLogs();

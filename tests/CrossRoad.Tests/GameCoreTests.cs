@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using GameCore;
 using GameCore.Geometry;
@@ -137,7 +138,14 @@ namespace CrossRoad.Tests
         {
             QuadSurface qs = QuadSurface.Create(Tiles(0, 1), null);
             Material material = qs.quads.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial;
-            qs.Simplify();
+            // Two Simplify calls in one frame merge the pieces once.
+            IEnumerator SimplifyTwice()
+            {
+                yield return null;
+                qs.Simplify();
+                qs.Simplify();
+            }
+            qs.StartCoroutine(SimplifyTwice());
             Engine.Step();
 
             // Three first-row vertices served only the two cut tiles.
@@ -151,6 +159,7 @@ namespace CrossRoad.Tests
             Assert.Equal(0, qs.quads.transform.childCount);
             Mesh merged = MeshOf(qs.quads);
             Assert.Equal(8, merged.vertexCount);
+            Assert.Equal(12, merged.triangles.Length);
             Near(new Vector3(-0.5f, 0, 0.5f), merged.bounds.center);
             Near(new Vector3(1, 0, 0.5f), merged.bounds.extents);
             Assert.Same(material, qs.quads.GetComponent<Renderer>().sharedMaterial);
@@ -267,6 +276,9 @@ namespace CrossRoad.Tests
             Near(Vector3.left, s.GetLeft(0.5f));
             Near(Vector3.up, s.GetUp(0.5f));
             Near(Vector3.down, s.GetDown(0.5f));
+            Near(Vector3.right, s.GetRight(0));
+            Near(Vector3.left, s.GetLeft(0));
+            Near(Vector3.up, s.GetUp(0));
 
             Point p = s.FindClosest(new Vector3(3, 0, 7.5f));
             Assert.Equal(0.75f, p.progress, 2);
@@ -297,6 +309,14 @@ namespace CrossRoad.Tests
             Assert.Null(later);
             Engine.Run(0.1f);
             Assert.Equal(new[] { 4, 1 }, later.removedTriangles);
+
+            // A scene load destroys the coroutine host; the next call makes a new one.
+            Engine.RegisterScene("Empty", () => { });
+            Engine.LoadScene("Empty");
+            later = null;
+            BinarySerializer.AsyncDeserialize<QuadSurfaceData>(text, d => later = d);
+            Engine.Run(0.1f);
+            Assert.NotNull(later);
         }
 
         [Fact]

@@ -89,6 +89,19 @@ namespace CrossRoad.Tests
             sliders.playerIntervalSlider.value = 3;
             Assert.Equal(3f, PlayerTraffic.Ins.laneData.Interval);
             Assert.Equal("Inteval: 3.0", sliders.playerIntervalText.text);
+            Assert.EndsWith("Player, ID: 0 ,Interval: 3 ,Speed: 0.5\n\n", GameManager.Ins.logs.text);
+
+            // From the 10th level on, speeds have more than two decimals: opening lanes keeps them.
+            Game.Load(9);
+            var city = GameManager.Ins.CurrentCity;
+            city.cityData.playerLanesData[0].Interval = 0.805f;
+            city.cityData.playerLanesData[0].Speed = 0.555f;
+            var before = city.GetLogsParameters();
+            Click(city.enemyLanes[0].transform.position + Vector3.right * 20);
+            Click(city.enemyLanes[2].transform.position + Vector3.right * 20);
+            Click(new Vector3(0, 0, 20));
+            Assert.True(GameManager.Ins.sliders.playerContainer.gameObject.activeSelf);
+            Assert.Equal(before, city.GetLogsParameters());
         }
 
         [Fact]

@@ -121,6 +121,7 @@ namespace GameCore.SerializationSpace {
         public static void AsyncDeserialize<T>(String input, Action<T> doneAction, Action<String> failAction = null) {
             // Runs as a coroutine on the host object; the work still happens on the main thread,
             // one frame later.
+            Reset();
             CorutineStarter.StartCoroutine(AsyncDeserializeCoro(input, doneAction, failAction));
         }
 

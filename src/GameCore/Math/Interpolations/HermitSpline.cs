@@ -134,18 +134,14 @@ namespace GameCore.Math.Interpolations
 
         public Vector3 GetUp(float t)
         {
-            Vector3 p0 = GetPoint(t - 0.001f);
-            Vector3 p1 = GetPoint(t + 0.001f);
-            Vector3 forward = (p1 - p0).normalized;
+            Vector3 forward = GetForward(t);
 
             return Vector3.Cross(forward, GetRight(t));
         }
 
         public Vector3 GetRight(float t)
         {
-            Vector3 p0 = GetPoint(t - 0.001f);
-            Vector3 p1 = GetPoint(t + 0.001f);
-            Vector3 tangent = p1 - p0;
+            Vector3 tangent = GetForward(t);
 
             // The tangent is turned about Y in the XZ plane and height is ignored, so a vertical
             // tangent normalizes to zero. Example: (0,0,1) gives (1,0,0).
