@@ -39,7 +39,8 @@ namespace Example
         public static int Main(string[] args)
         {
             var seconds = args.Length > 0 ? float.Parse(args[0], CultureInfo.InvariantCulture) : 60f;
-            int loads = 0, nearMisses = 0, crashes = 0, levels = 0, scored = 0, spawned = 0;
+            int loads = 0, nearMisses = 0, crashes = 0, levels = 0, scored = 0, spawned = 0, interstitials = 0;
+            var nitro = false;
 
             Engine.LogToConsole = false;
             UnityEngine.Random.InitState(7);
@@ -48,7 +49,16 @@ namespace Example
             GameManager.OnNextLevel += level => Say($"level {level + 1}: the city is ready");
             GameManager.OnLevelPassed += level => { levels++; Say($"level {level + 1} passed, the old city is gone"); };
             PlayerTraffic.OnNearMiss += car => { nearMisses++; Say($"near miss, nitro {PlayerTraffic.nitroCurrencyLocal}/10"); };
-            PlayerTraffic.OnNitroStateChanged += on => { if (Time.time > 0) Say(on ? "NITRO on" : "nitro over"); };
+            PlayerTraffic.OnNitroStateChanged += on => { if (on || nitro) Say(on ? "NITRO on" : "nitro over"); nitro = on; };
+            // The ads plugin's requests: an interstitial shown, an ad cached, a video asked for.
+            Application.logMessageReceived += (text, stack, type) =>
+            {
+                if (text.StartsWith("PluginManager.Show") || text.StartsWith("PluginManager.Cache"))
+                {
+                    if (text.StartsWith("PluginManager.ShowCachedAd")) interstitials++;
+                    Say("ads: " + text);
+                }
+            };
 
             Engine.LoadScene(Scene.Name);
             Say($"start: level {GameManager.Level + 1}, score {GameManager.Ins.Score}, best {GameManager.Ins.BestScore}");
@@ -95,7 +105,7 @@ namespace Example
                     }
                 }
             }
-            Say($"summary: {spawned} cars sent, {scored} scored, {levels} cities passed, {nearMisses} near misses, {crashes} crashes, {loads - 1} restarts; level {GameManager.Level + 1}, score {GameManager.Ins.Score}, best {GameManager.Ins.BestScore}");
+            Say($"summary: {spawned} cars sent, {scored} scored, {levels} cities passed, {nearMisses} near misses, {crashes} crashes, {loads - 1} restarts, {interstitials} interstitials; level {GameManager.Level + 1}, score {GameManager.Ins.Score}, best {GameManager.Ins.BestScore}");
             return 0;
         }
     }

@@ -100,7 +100,7 @@ namespace Example
             view.forceField = Child(root.transform, "forceField", Vector3.zero, false);
             view.nitroStreak = Add<ParticleSystem>(root.transform, "nitroStreak", false);
             var nearMiss = Child(root.transform, "nearMiss");
-            Box(nearMiss, new Vector3(0, size.y / 2, 0), new Vector3(3, size.y, size.z + 8), true);
+            Box(nearMiss, new Vector3(0, size.y / 2, 0), new Vector3(1, size.y, size.z + 8), true);
             vehicle.nearMissTrigger = nearMiss.AddComponent<NearMissTrigger>();
             vehicle.nearMissTrigger.vehicle = vehicle;
             vehicle.view = view;
@@ -159,7 +159,7 @@ namespace Example
             city.scoreGate = Child(root.transform, "score gate", new Vector3(0, 0, 80));
             Box(city.scoreGate, Vector3.zero, new Vector3(6, 4, 1), true);
             city.scoreGate.AddComponent<ScoreCounter>().city = city;
-            Box(Child(root.transform, "nitro gate", new Vector3(0, 0, 6)), Vector3.zero, new Vector3(6, 4, 1), true)
+            Box(Child(root.transform, "nitro gate", new Vector3(0, 0, 44)), Vector3.zero, new Vector3(6, 4, 1), true)
                 .gameObject.AddComponent<NitroGate>();
 
             var levelText = Child(root.transform, "level text", new Vector3(-6, 0, 5)).AddComponent<LevelText>();
@@ -243,6 +243,7 @@ namespace Example
             var bar = Child(gamePanel.transform, "ProgressBar").AddComponent<ProgressBar>();
             bar.bar = Add<Image>(bar.transform, "bar");
             bar.fillBar = Add<Image>(bar.transform, "fill");
+            bar.fillBar.transform.localScale = new Vector3(0, 1, 1);
             bar.fill2 = Add<Image>(bar.transform, "fill full");
             bar.lvl1 = Add<Text>(bar.transform, "level");
             bar.lvl2 = Add<Text>(bar.transform, "next level");
@@ -282,7 +283,7 @@ namespace Example
             sliders.playerIntervalText = Add<Text>(sliders.playerContainer, "interval text");
             foreach (var s in slidersGO.GetComponentsInChildren<Slider>(true))
             {
-                s.maxValue = 10;
+                s.maxValue = 20;
             }
 
             var managerGO = Root("GameManager");

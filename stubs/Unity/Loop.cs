@@ -5,7 +5,8 @@
 //   RegisterScene(name, b)  registers the builder of a scene; LoadScene(name) loads it now
 //   MakePrefab(root)        keeps an object tree out of play, as a prefab asset is; its clones play
 //   Step(), Run(seconds)    runs one frame, or the frames of that much game time, FixedStep (1/30 s) each
-//   SetMouse(down, pos)     the button and the pointer from the next frame on
+//   SetMouse(down, pos, ui) the button and the pointer from the next frame on; ui: the pointer is
+//                           over UI (EventSystem.IsPointerOverGameObject), false by default
 //   PressKey(key)           a key press in the next frame
 //   SendPause(p)            OnApplicationPause to every script
 //   SendFocus(f)            OnApplicationFocus to every script
@@ -115,10 +116,11 @@ namespace UnityEngine
             SyncTree(root);
         }
 
-        public static void SetMouse(bool down, Vector3 position)
+        public static void SetMouse(bool down, Vector3 position, bool overUI = false)
         {
             Input.s_Held = down;
             Input.s_Position = position;
+            Input.s_OverUI = overUI;
         }
 
         public static void PressKey(KeyCode key) => Input.s_Pressed.Add(key);
@@ -470,7 +472,7 @@ namespace UnityEngine
     // The mouse only: there are no touches here, as in Unity on a desktop.
     public static class Input
     {
-        internal static bool s_Held, s_WasHeld, s_Down;
+        internal static bool s_Held, s_WasHeld, s_Down, s_OverUI;
         internal static Vector3 s_Position;
         internal static readonly HashSet<KeyCode> s_Pressed = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
@@ -524,7 +526,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_Held = s_WasHeld = s_Down = false;
+            s_Held = s_WasHeld = s_Down = s_OverUI = false;
             s_Position = Vector3.zero;
             s_Pressed.Clear();
             s_KeysDown.Clear();

@@ -1,7 +1,7 @@
 // Stands in for Unity: a plain stand-in of the engine, not the engine. PlayerPrefs (kept in a JSON
 // file: PlayerPrefs.FilePath, written at each SetInt), Debug, JsonUtility, QualitySettings,
 // SystemInfo, silent audio, UnityEvents, and the few UI parts the scripts touch. There is no UI ray
-// caster, so the pointer is never over a UI object.
+// caster: the pointer is over a UI object when the host says so (Engine.SetMouse).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -127,8 +127,8 @@ namespace UnityEngine.EventSystems
     {
         public static EventSystem current { get; } = new EventSystem();
 
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
+        public bool IsPointerOverGameObject() => Input.s_OverUI;
+        public bool IsPointerOverGameObject(int pointerId) => Input.s_OverUI;
     }
 }
 

@@ -109,12 +109,15 @@ namespace CrossRoad.Tests
         {
             Game.Load();
             var sliders = GameManager.Ins.sliders;
-            var data = GameManager.Ins.CurrentCity.enemyLanes[1].laneData;
-            Click(GameManager.Ins.CurrentCity.enemyLanes[1].transform.position + Vector3.left * 20);
+            var data = GameManager.Ins.CurrentCity.enemyLanes[2].laneData;
+            Click(GameManager.Ins.CurrentCity.enemyLanes[2].transform.position + Vector3.left * 20);
+            Assert.Equal(12f, sliders.max.value);
 
             sliders.min.value = 9.5f;
-            Assert.Equal((9.5f, 9.5f), (data.minInterval, data.maxInterval));
-            Assert.Equal(9.5f, sliders.max.value);
+            Assert.Equal((9.5f, 12f), (data.minInterval, data.maxInterval));
+            sliders.min.value = 13;
+            Assert.Equal((13f, 13f), (data.minInterval, data.maxInterval));
+            Assert.Equal(13f, sliders.max.value);
 
             sliders.max.value = 2;
             Assert.Equal((2f, 2f), (data.minInterval, data.maxInterval));
@@ -130,6 +133,11 @@ namespace CrossRoad.Tests
             var sound = panel.soundContainer.transform;
             Engine.Run(0.5f);
             Assert.Equal(Vector3.one, sound.localScale);
+            Engine.SetMouse(true, Game.Pointer, true);
+            Engine.Step();
+            Assert.Equal(0, Count("PluginManager.SetGameState(GameStarted)"));
+            Game.Hold(false);
+            Engine.Step();
 
             Game.Hold(true);
             Engine.Step();
@@ -370,6 +378,16 @@ namespace CrossRoad.Tests
             var moved = 0f;
             button.ActionMoveVerticalDelta += d => moved += d;
             var press = Camera.main.WorldToScreenPoint(cube.transform.position);
+
+            // A press and drag over UI leave the button where it was.
+            Engine.SetMouse(true, press, true);
+            Engine.Step();
+            Engine.SetMouse(true, press + new Vector3(0, 100, 0), true);
+            Engine.Step();
+            Assert.Equal(new Vector3(0, 70, 50), cube.transform.position);
+            Assert.Equal(Vector3.one, cube.transform.localScale);
+            Game.Hold(false);
+            Engine.Step();
 
             Engine.SetMouse(true, press);
             Engine.Step();

@@ -28,6 +28,7 @@ namespace CrossRoad.Tests
             Assert.Equal("41", panel.score.text);
             Assert.Equal("3", panel.progressBar.lvl1.text);
             Assert.Equal("4", panel.progressBar.lvl2.text);
+            Assert.Equal(0, panel.progressBar.fillBar.transform.localScale.x);
             Assert.True(panel.soundOn.activeSelf);
             Assert.False(panel.soundOff.activeSelf);
             Assert.Empty(Engine.Errors);
@@ -52,6 +53,12 @@ namespace CrossRoad.Tests
             }
             var first = queue[0].transform.position;
             Engine.Run(1);
+            Assert.Equal(first, queue[0].transform.position);
+
+            // A press over UI keeps the light red.
+            Engine.SetMouse(true, Game.Pointer, true);
+            Engine.Run(0.5f);
+            Assert.True(lane.redLight.activeSelf);
             Assert.Equal(first, queue[0].transform.position);
 
             Game.Hold(true);
@@ -316,7 +323,7 @@ namespace CrossRoad.Tests
             Assert.True(car.nitroEnabled);
             Assert.Same(car.view.nitroMaterial, car.view.MR.sharedMaterial);
             Assert.NotEqual(Vector3.zero, CameraFollow.Ins.camera.transform.localPosition);
-            Assert.True(Game.RunUntil(() => car.nitroGatePassed, 1));
+            Assert.True(Game.RunUntil(() => car.nitroGatePassed, 3));
             Assert.DoesNotContain(car, PlayerTraffic.Ins.cars);
 
             Engine.Run(3);
