@@ -50,8 +50,8 @@ namespace GameCore.MeshTools
         /// <summary>
         /// The object's own mesh, if any, is kept in the result: after a first QuadSurface.Simplify
         /// it holds the pieces merged then, and later cuts add new children beside it. A new
-        /// MeshRenderer takes the children's material. Children leave the scene at once and are destroyed
-        /// at the end of the frame.
+        /// MeshRenderer takes the children's material. Children leave the scene at once and are
+        /// destroyed at the end of the frame.
         /// </summary>
         public static void CombineMeshes(GameObject go)
         {
