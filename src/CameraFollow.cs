@@ -34,5 +34,9 @@ public class CameraFollow : MonoBehaviour {
 	public void Shaking(bool on)
 	{
 		shaking = on;
+		if (!on)
+		{
+			camera.transform.localPosition = Vector3.zero;
+		}
 	}
 }

@@ -20,10 +20,9 @@ public class ColliderButton: MonoBehaviour {
     public static Action OnDragStart;
     public static Action OnDragEnd;
     /// <summary>
-    /// Static, so it is shared by every ColliderButton: while any one is pressed, Update moves each
-    /// instance.
+    /// Each button's own, so Update moves only the one that is pressed.
     /// </summary>
-    public static bool isPressed;
+    public bool isPressed;
     private Vector3 deltaMove;
     private Vector3 lastPosition;
     private Vector3 initPosition;
@@ -59,7 +58,8 @@ public class ColliderButton: MonoBehaviour {
 
     protected virtual void OnMouseUp()
     {
-        if(IsPointerOverUI())
+        // A release over UI still ends a press that began on the button.
+        if(IsPointerOverUI() && !isPressed)
         {
             return;
         }

@@ -76,11 +76,11 @@ public class SmoothFollow2: MonoBehaviour
         transform.rotation = initRot;
         wantedYRotationAngle = currentYRotationAngle = 0;
         lookAtTarget = offset = direction = target = lastTargetPos = wantedPosition = p1 = p2 = Vector3.zero;
+        lookAtVector = new Vector3(0, lookAtHeight, 0);
         
         this.transform.LookAt(Vector3.forward * 10 + lookAtVector, Vector3.up);
         endAnimatioin = false;
        
-        lookAtVector = new Vector3(0, lookAtHeight, 0);
     }
     void Start()
     {

@@ -150,7 +150,7 @@ namespace CrossRoad
 
         public void Collision(GameObject other)
         {
-            if (other.layer == view.normalModel.layer)
+            if (other.layer == view.normalModel.layer || isDamaged)
             {
                 return;
             }

@@ -19,6 +19,7 @@ namespace CrossRoad
         public Material nitroMaterial;
 
         private bool nitroActivated;
+        private Coroutine destroyCoro;
 
         public GameObject explosion;
 
@@ -115,8 +116,11 @@ namespace CrossRoad
             normalModel.GetComponentInChildren<BoxCollider>(true).enabled = false;
             Destroy(GetComponent<Rigidbody>());
 
-            StopCoroutine(DestroyCoro());
-            StartCoroutine(DestroyCoro());
+            if (destroyCoro != null)
+            {
+                StopCoroutine(destroyCoro);
+            }
+            destroyCoro = StartCoroutine(DestroyCoro());
         }
 
         public void ForceFieldState(bool turnOn = false)

@@ -378,6 +378,9 @@ namespace CrossRoad.Tests
             var moved = 0f;
             button.ActionMoveVerticalDelta += d => moved += d;
             var press = Camera.main.WorldToScreenPoint(cube.transform.position);
+            var other = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            other.transform.position = new Vector3(20, 70, 50);
+            other.AddComponent<ColliderButton>().cam = Camera.main;
 
             // A press and drag over UI leave the button where it was.
             Engine.SetMouse(true, press, true);
@@ -401,7 +404,20 @@ namespace CrossRoad.Tests
             Engine.Step();
             Assert.Equal(new Vector3(0, 70, 50), cube.transform.position);
             Assert.Equal(Vector3.one, cube.transform.localScale);
-            Assert.False(ColliderButton.isPressed);
+            Assert.False(button.isPressed);
+            Assert.Equal(new Vector3(20, 70, 50), other.transform.position);
+
+            // A release over UI ends the press too.
+            Engine.SetMouse(true, press);
+            Engine.Step();
+            Engine.SetMouse(true, press + new Vector3(0, 100, 0));
+            Engine.Step();
+            Engine.SetMouse(false, press + new Vector3(0, 100, 0), true);
+            Engine.Step();
+            Engine.SetMouse(false, press + new Vector3(0, 300, 0));
+            Engine.Step();
+            Assert.Equal(new Vector3(0, 70, 50), cube.transform.position);
+            Assert.Equal(Vector3.one, cube.transform.localScale);
         }
 
         [Fact]
