@@ -268,6 +268,7 @@ namespace CrossRoad.Tests
             Assert.Equal(10, s.length, 1);
             Near(new Vector3(0, 0, 5), s.GetPoint(0.5f), 0.05f);
             Near(new Vector3(0, 0, 12), s.GetPoint(1.2f), 0.05f);
+            Near(Vector3.zero, s.GetPoint(-0.0001f), 0.5f);
             Near(new Vector3(0, 0, 2.5f), s.GetPointBy(2.5f), 0.05f);
 
             Near(Vector3.forward, s.GetForward(0.5f));
@@ -332,11 +333,13 @@ namespace CrossRoad.Tests
             var failures = new List<string>();
             BinarySerializer.AsyncDeserialize<int>(text, d => failures.Add("done"), failures.Add);
             BinarySerializer.AsyncDeserialize<int>(null, d => failures.Add("done"), failures.Add);
+            BinarySerializer.AsyncDeserialize<int>("not base64", d => failures.Add("done"), failures.Add);
             Engine.Run(0.4f);
             Assert.Empty(failures);
             Engine.Run(0.2f);
-            Assert.Equal(2, failures.Count);
+            Assert.Equal(3, failures.Count);
             Assert.Contains(failures, f => f.Contains("InvalidCastException"));
+            Assert.Contains(failures, f => f.Contains("FormatException"));
             Assert.Contains("input == null", failures);
         }
     }

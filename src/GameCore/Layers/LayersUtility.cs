@@ -12,9 +12,9 @@ namespace GameCore.Layers
         {
             for (int i = 0; i < layerNames.Length; i++)
             {
-                // An unknown name gives -1, and C# shifts by (-1 & 31) = 31, so bit 31 is tested.
-                int layerValue = 1 << LayerMask.NameToLayer(layerNames[i]);
-                if ((mask.value & layerValue) == 0) return false;
+                // An unknown name gives -1 and is never in the mask.
+                int layer = LayerMask.NameToLayer(layerNames[i]);
+                if (layer < 0 || (mask.value & 1 << layer) == 0) return false;
             }
             return true;
         }
@@ -36,8 +36,8 @@ namespace GameCore.Layers
         {
             for (int i = 0; i < layerNames.Length; i++)
             {
-                int layerValue = 1 << LayerMask.NameToLayer(layerNames[i]);
-                if ((mask.value & layerValue) == 0) return false;
+                int layer = LayerMask.NameToLayer(layerNames[i]);
+                if (layer < 0 || (mask.value & 1 << layer) == 0) return false;
             }
             return true;
         }

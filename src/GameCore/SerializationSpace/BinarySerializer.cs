@@ -133,12 +133,12 @@ namespace GameCore.SerializationSpace {
                 errorMessage = "input == null";
             } else {
 
-                MemoryStream stream = new MemoryStream(Convert.FromBase64String(input));
-
                 // Unity resumes a coroutine that yields a plain object on the next frame.
-                yield return (Stream)stream;
+                yield return input;
                 try {
 
+                    // Invalid Base64 is caught here too, so it reaches the fail callback.
+                    MemoryStream stream = new MemoryStream(Convert.FromBase64String(input));
                     result = (T)Serializer.Deserialize(stream);
                 } catch (Exception ex) {
 

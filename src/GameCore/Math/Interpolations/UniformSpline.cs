@@ -69,12 +69,11 @@ namespace GameCore.Math.Interpolations
             int poin = Mathf.Min(Mathf.FloorToInt(t * cc), cc - 1);
 
             var count = linearPoints.Length;
+            float u = t * cc - poin;
 
             if (poin < 0) {
                 poin += count;
             }
-
-            float u = t * cc - poin;
             
             Vector3 p0 = linearPoints[(poin + 0) % count];
             Vector3 p1 = linearPoints[(poin + 1) % count];
