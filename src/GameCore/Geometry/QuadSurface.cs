@@ -6,8 +6,6 @@ namespace GameCore.Geometry
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using Ex = GameCore.Host;
-    using TU = GameCore.Geometry.TileUtility;
 
     /// <summary>
     /// Saved state of a surface. removedTriangles holds each index as it was hit on the mesh at
@@ -174,7 +172,7 @@ namespace GameCore.Geometry
                 ExtractQuad(triangleIndex[i], false);
             }
 
-            Ex.Execute(this.gameObject, Time.deltaTime * 2f, () => { surface.GetComponent<MeshCollider>().sharedMesh = surface.GetComponent<MeshFilter>().mesh; });
+            Host.Execute(this.gameObject, Time.deltaTime * 2f, () => { surface.GetComponent<MeshCollider>().sharedMesh = surface.GetComponent<MeshFilter>().mesh; });
         }
 
         public GameObject ExtractQuad(RaycastHit hit, bool generateMeshCollider = true)
@@ -214,7 +212,7 @@ namespace GameCore.Geometry
                 }
                 else
                 {
-                    position = TU.TileCenter(TransformMesh.GetQuadVertices(mesh, this.surface.transform, triangleIndex, false), this.surface.transform);
+                    position = TileUtility.TileCenter(TransformMesh.GetQuadVertices(mesh, this.surface.transform, triangleIndex, false), this.surface.transform);
                 }
 
                 GameObject quadTemp = Quad.GenerateQuad(vertices, position, surface.transform.rotation);
