@@ -9,21 +9,21 @@ namespace Bindings
         private void OnDestroy()
         {
             Utils.ApplicationPauseHelper.ApplicationPausedEvent -= ApplicationPaused;
-            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnCityChanged;
+            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnLevelPassed;
         }
 
         private void Start()
         {
             ClearNotifications();
-            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnCityChanged;
-            CrossRoad.GameManager.OnLevelPassed += GameManager_OnCityChanged;
+            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnLevelPassed;
+            CrossRoad.GameManager.OnLevelPassed += GameManager_OnLevelPassed;
             Utils.ApplicationPauseHelper.ApplicationPausedEvent += ApplicationPaused;
         }
 
-        private void GameManager_OnCityChanged(int level)
+        private void GameManager_OnLevelPassed(int level)
         {
             Debug.LogError("OnLevelPassed");
-            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnCityChanged;
+            CrossRoad.GameManager.OnLevelPassed -= GameManager_OnLevelPassed;
             PluginManager.RegisterPush();
         }
 

@@ -19,15 +19,15 @@ namespace CrossRoad
 
         private void OnDestroy()
         {
-            GameManager.OnNextLevelTransition -= GameManager_OnNextLevel;
+            GameManager.OnNextLevelTransition -= GameManager_OnNextLevelTransition;
         }
 
         private void Awake()
         {
-            GameManager.OnNextLevelTransition += GameManager_OnNextLevel;
+            GameManager.OnNextLevelTransition += GameManager_OnNextLevelTransition;
         }
 
-        private void GameManager_OnNextLevel(int lvl)
+        private void GameManager_OnNextLevelTransition(int lvl)
         {
             lvl1.text = lvl + 1 + "";
             lvl2.text = (lvl + 2) + "";
