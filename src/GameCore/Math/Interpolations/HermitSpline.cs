@@ -35,7 +35,7 @@ namespace GameCore.Math.Interpolations
             // sample.
             float iteration = 0.0009765625f;
 
-            Point closetPoint = new Point();
+            Point closestPoint = new Point();
 
             for (var i = 0; i <= 1024; i++)
             {
@@ -45,13 +45,13 @@ namespace GameCore.Math.Interpolations
 
                 if (distance < closestDistance)
                 {
-                    closetPoint.point = point;
-                    closetPoint.progress = i * iteration;
+                    closestPoint.point = point;
+                    closestPoint.progress = i * iteration;
                     closestDistance = distance;
                 }
             }
 
-            return closetPoint;
+            return closestPoint;
         }
 
         public float FindProgress(Vector3 worldPoint)
@@ -61,7 +61,7 @@ namespace GameCore.Math.Interpolations
             // Same 1025-sample search as FindClosest, returning only the progress.
             float iteration = 0.0009765625f;
 
-            Point closetPoint = new Point();
+            Point closestPoint = new Point();
 
             for (var i = 0; i <= 1024; i++)
             {
@@ -71,13 +71,13 @@ namespace GameCore.Math.Interpolations
 
                 if (distance < closestDistance)
                 {
-                    closetPoint.point = point;
-                    closetPoint.progress = i * iteration;
+                    closestPoint.point = point;
+                    closestPoint.progress = i * iteration;
                     closestDistance = distance;
                 }
             }
 
-            return closetPoint.progress;
+            return closestPoint.progress;
         }
 
         public HermitSpline(List<Vector3> points)
@@ -217,14 +217,14 @@ namespace GameCore.Math.Interpolations
             // The segment count is the padded point count minus 3. Example: 5 points give 2
             // segments. t = 0.75 gives segment 1 with u = 0.5, and t = 1 stays on segment 1 with u
             // = 1.
-            var cc = points.Count - 3;
-            int poin = Mathf.Min(Mathf.FloorToInt(t * cc), cc - 1);
-            float u = t * cc - poin;
+            var segmentCount = points.Count - 3;
+            int segment = Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
+            float u = t * segmentCount - segment;
 
-            Vector3 a = GetPointByIndex(poin + 0);
-            Vector3 b = GetPointByIndex(poin + 1);
-            Vector3 c = GetPointByIndex(poin + 2);
-            Vector3 d = GetPointByIndex(poin + 3);
+            Vector3 a = GetPointByIndex(segment + 0);
+            Vector3 b = GetPointByIndex(segment + 1);
+            Vector3 c = GetPointByIndex(segment + 2);
+            Vector3 d = GetPointByIndex(segment + 3);
 
 
             return Interpolate(a, b, c, d, u);

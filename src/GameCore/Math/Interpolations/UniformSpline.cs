@@ -32,7 +32,7 @@ namespace GameCore.Math.Interpolations
 
             float t = 0;
             float iteration = length / 1024;
-            float minInterationSqrt = Mathf.Pow(iteration, 2);
+            float minIterationSqr = Mathf.Pow(iteration, 2);
             Vector3 prevPointOnCurve = spline.GetNonUniformPoint(0);
             
             // The start is added twice, and the end is added again below, so the Catmull-Rom
@@ -44,7 +44,7 @@ namespace GameCore.Math.Interpolations
             {
                 Vector3 pointOnCurve = spline.GetNonUniformPoint(t);
 
-                while ((pointOnCurve - prevPointOnCurve).sqrMagnitude <= minInterationSqrt)
+                while ((pointOnCurve - prevPointOnCurve).sqrMagnitude <= minIterationSqr)
                 {
                     // t may pass 1 here, and Hermite then extrapolates the last segment, so the
                     // final point can lie slightly past the end.
@@ -65,20 +65,20 @@ namespace GameCore.Math.Interpolations
         {
             // Same segment mapping as HermitSpline.Hermite; t below 0 wraps to the end through the
             // shift and the modulo.
-            var cc = linearPoints.Length - 3;
-            int poin = Mathf.Min(Mathf.FloorToInt(t * cc), cc - 1);
+            var segmentCount = linearPoints.Length - 3;
+            int segment = Mathf.Min(Mathf.FloorToInt(t * segmentCount), segmentCount - 1);
 
             var count = linearPoints.Length;
-            float u = t * cc - poin;
+            float u = t * segmentCount - segment;
 
-            if (poin < 0) {
-                poin += count;
+            if (segment < 0) {
+                segment += count;
             }
             
-            Vector3 p0 = linearPoints[(poin + 0) % count];
-            Vector3 p1 = linearPoints[(poin + 1) % count];
-            Vector3 p2 = linearPoints[(poin + 2) % count];
-            Vector3 p3 = linearPoints[(poin + 3) % count];
+            Vector3 p0 = linearPoints[(segment + 0) % count];
+            Vector3 p1 = linearPoints[(segment + 1) % count];
+            Vector3 p2 = linearPoints[(segment + 2) % count];
+            Vector3 p3 = linearPoints[(segment + 3) % count];
 
             return HermitSpline.Interpolate(p0, p1, p2, p3, u);
         }
