@@ -61,7 +61,7 @@ namespace CrossRoad
                 {
                     GameCore.Host.Execute(gameObject, 0.2f, () =>
                     {
-                        miss.gameObject.SetActive(false);
+                        miss.SetActive(false);
                     });
                 });
             }
@@ -120,7 +120,7 @@ namespace CrossRoad
                 fuel.transform.position = pos;
 
                 fuel.transform.DOMove(nitroContainer.transform.position, 0.3f).SetEase(Ease.InOutSine).
-                    OnComplete(() => fuel.gameObject.SetActive(false));
+                    OnComplete(() => fuel.SetActive(false));
             }
         }
 
@@ -160,7 +160,7 @@ namespace CrossRoad
 
             for (int a = 0; a < bars.Count; a++)
             {
-                index = (int)(currentNitro * (float)(bars.Count));
+                index = (int)(currentNitro * bars.Count);
                 bars[a].SetActive(a <= index);
             }
         }

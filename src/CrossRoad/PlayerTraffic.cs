@@ -214,7 +214,7 @@ namespace CrossRoad
 
 		public void Stop()
 		{
-			GameCore.Host.Stop(gameObject);
+			Host.Stop(gameObject);
 			trafficStarted = false;
 		}
 

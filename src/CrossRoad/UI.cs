@@ -10,7 +10,7 @@ namespace CrossRoad
         public Panel gamePanel;
         public Panel gameoverPanel;
         public static event Action OnGameStarded;
-        private static UI.States currentState;
+        private static States currentState;
         public static UI Instance;
 
         private bool touchesBlocked;
@@ -53,9 +53,9 @@ namespace CrossRoad
             PluginManager.StartPluginManager();
         }
 
-        public void SetState(UI.States state)
+        public void SetState(States state)
         {
-            UI.currentState = state;
+            currentState = state;
 
             if (state == States.Game)
             {

@@ -109,11 +109,11 @@ namespace GameCore
             GameObject gameObject = new GameObject("Romb");
             gameObject.transform.position = position;
 
-            MeshFilter meshFilter = (MeshFilter)gameObject.AddComponent(typeof(MeshFilter));
+            MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
             // The end points are made relative to position because the mesh vertices are local to
             // the object.
             meshFilter.mesh = CreateMesh(width, downSide - position, upSide - position, pipe, solidEndRoad, height);
-            MeshRenderer meshRenderer = gameObject.AddComponent(typeof(MeshRenderer)) as MeshRenderer;
+            MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
 
             // Shader.Find returns null unless this shader is included in the build.
             meshRenderer.material.shader = Shader.Find("Mobile/Diffuse(Color-mat)");

@@ -31,7 +31,7 @@ namespace GameCore.Geometry
         /// </summary>
         public static GameObject GenerateQuad(float size, Vector3 position, Vector3 normal)
         {
-            GameObject go = Quad.GenerateQuad(size, size, position, Quaternion.identity);
+            GameObject go = GenerateQuad(size, size, position, Quaternion.identity);
             Quaternion rotation = Quaternion.FromToRotation(Vector3.up, normal);
             go.transform.rotation = rotation * go.transform.rotation;
             return go;

@@ -18,7 +18,7 @@ namespace GameCore.Geometry
             // at the end of the frame.
             GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Quad);
             plane.GetComponent<MeshFilter>().mesh = GeneratePlaneMesh(xSize, ySize, cellSize);
-            UnityEngine.GameObject.Destroy(plane.GetComponent<MeshCollider>());
+            GameObject.Destroy(plane.GetComponent<MeshCollider>());
             plane.transform.position = position;
 
             plane.transform.rotation = rotation;
@@ -73,7 +73,7 @@ namespace GameCore.Geometry
                     polygons[z][x] += origin;
 
                     indexTable[z].Add(index);
-                    uvs.Add(new Vector2((float)x / (float)xVerNumber, (float)z / (float)zVerNumber));
+                    uvs.Add(new Vector2((float)x / xVerNumber, (float)z / zVerNumber));
                     tangents.Add(direction);
                     iterator++;
                     index++;

@@ -12,8 +12,8 @@ namespace TapjoyUnity.Internal
         private static UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoadedHandler;
         private static UnityEngine.Events.UnityAction<Scene> sceneUnloadedHandler;
         private static TapjoyFunc<int> sceneCountGetter;
-        private static TapjoyFunc<TapjoyUnity.Internal.UnityCompat.SceneCompat> activeSceneGetter;
-        private static TapjoyFunc<int, TapjoyUnity.Internal.UnityCompat.SceneCompat> sceneAtGetter;
+        private static TapjoyFunc<SceneCompat> activeSceneGetter;
+        private static TapjoyFunc<int, SceneCompat> sceneAtGetter;
         void Awake()
         {
             if (!initialized)
