@@ -142,9 +142,8 @@ public class SmoothFollow2: MonoBehaviour
 
         {
 
-            var distCoef = 1f;
             // With distanceDamping at 0, usedDistance keeps its current value.
-            usedDistance = Mathf.Lerp(usedDistance, distance * distCoef + 1f * distanceMultiplier, distanceDamping * deltaTime * 60);
+            usedDistance = Mathf.Lerp(usedDistance, distance + distanceMultiplier, distanceDamping * deltaTime * 60);
             // At yaw 0 and usedDistance 20, the camera sits 20 units behind the target along -z.
             offset = Quaternion.Euler(0, currentYRotationAngle, 0) * new Vector3(0, 0, -usedDistance);
             transform.position = wantedPosition + offset;

@@ -15,8 +15,7 @@ namespace CrossRoad
 
 		public string GetLogs()
 		{
-			var s = $"Player, ID: {ID} ,Interval: {Interval} ,Speed: {Speed}\n\n";
-			return s;
+			return $"Player, ID: {ID} ,Interval: {Interval} ,Speed: {Speed}\n\n";
 		}
 	}
 
@@ -40,8 +39,7 @@ namespace CrossRoad
 
 		public string GetLogs()
 		{
-			var s = $"Enemy, ID: {ID} ,MinInterval: {minInterval} ,MaxInterval: {maxInterval} ,Speed: {Speed}\n\n";
-			return s;
+			return $"Enemy, ID: {ID} ,MinInterval: {minInterval} ,MaxInterval: {maxInterval} ,Speed: {Speed}\n\n";
 		}
 	}
 
@@ -156,11 +154,11 @@ namespace CrossRoad
 			var s = "City: " + level + "\n\n";
 			for (var i = 0; i < enemyLanes.Count; i++)
 			{
-				s += ($"{enemyLanes[i].laneData.GetLogs()}");
+				s += enemyLanes[i].laneData.GetLogs();
 			}
 			for (var i = 0; i < cityData.playerLanesData.Count; i++)
 			{
-				s += ($"{cityData.playerLanesData[i].GetLogs()}");
+				s += cityData.playerLanesData[i].GetLogs();
 			}
 
 			return s;

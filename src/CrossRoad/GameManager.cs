@@ -253,8 +253,8 @@ namespace CrossRoad
 				pos = LastSpawnedCity.end.position;
 			}
 
-			GameObject type = GetCity(level);
-			var city = GameObjectUtility.Clone(type, null, pos).GetComponent<City>();
+			GameObject cityPrefab = GetCity(level);
+			var city = GameObjectUtility.Clone(cityPrefab, null, pos).GetComponent<City>();
 			city.name = "city " + level;
 			city.level = level;
 			cities.Add(city);

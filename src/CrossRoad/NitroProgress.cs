@@ -138,14 +138,11 @@ namespace CrossRoad
 
         public void SetNitro(float nitro)
         {
-            nitroTarget = nitro;
             nitroTarget = Mathf.Clamp01(nitro);
         }
 
         private void Update()
         {
-            isFull = false;
-
             SetNitro(PlayerTraffic.nitroCurrencyLocal / 10f);
             currentNitro = Mathf.Lerp(currentNitro, nitroTarget, nitroTarget != 1 ? Time.deltaTime * 3 : 1); 
 

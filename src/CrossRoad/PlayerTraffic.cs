@@ -252,7 +252,7 @@ namespace CrossRoad
 				car.RedLight = true;
 			}
 			this.carsBefore = carsBefore.OrderBy(x => x.transform.position.z).Reverse().ToList();
-			var lastPos = new Vector3(0, 0, 0);
+			var lastPos = Vector3.zero;
 
 			if (carsBefore.Count > 0)
 			{

@@ -209,12 +209,11 @@ namespace CrossRoad
             transform.rotation = Quaternion.LookRotation(direction, Vector3.up);
             this.direction = direction;
 
-            var gameObject = this.gameObject;
             var newLayer = LayerMask.NameToLayer(layer);
             view.normalModel.layer = newLayer;
             gameObject.layer = newLayer;
 
-                view.NormalView();
+            view.NormalView();
             controller.AddCar(this);
         }
 

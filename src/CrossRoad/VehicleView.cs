@@ -40,11 +40,7 @@ namespace CrossRoad
         {
             get
             {
-                var prevBounds = MR.bounds;
-
-                var boundsHorizontal = new Bounds(prevBounds.center, new Vector3( bounds.size.z, bounds.size.y, bounds.size.x));
-
-                return boundsHorizontal;
+                return new Bounds(MR.bounds.center, new Vector3( bounds.size.z, bounds.size.y, bounds.size.x));
             }
         }
 

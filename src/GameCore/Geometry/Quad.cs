@@ -17,9 +17,8 @@ namespace GameCore.Geometry
             GameObject go = new GameObject("quad");
             MeshFilter meshFilter = go.AddComponent<MeshFilter>();
             meshFilter.sharedMesh = mesh;
-            MeshRenderer meshRenderer = go.AddComponent<MeshRenderer>();
-            Quaternion rotation = Quaternion.LookRotation(normal);
-            go.transform.rotation = rotation;
+            go.AddComponent<MeshRenderer>();
+            go.transform.rotation = Quaternion.LookRotation(normal);
             go.transform.position = position;
             go.transform.localScale = Vector3.one * size;
             return go;
@@ -32,8 +31,7 @@ namespace GameCore.Geometry
         public static GameObject GenerateQuad(float size, Vector3 position, Vector3 normal)
         {
             GameObject go = GenerateQuad(size, size, position, Quaternion.identity);
-            Quaternion rotation = Quaternion.FromToRotation(Vector3.up, normal);
-            go.transform.rotation = rotation * go.transform.rotation;
+            go.transform.rotation = Quaternion.FromToRotation(Vector3.up, normal) * go.transform.rotation;
             return go;
         }
 
@@ -43,7 +41,7 @@ namespace GameCore.Geometry
             Mesh mesh = BuildQuadMesh(width, height);
             GameObject surface = new GameObject("quad");
             MeshFilter meshFilter = surface.AddComponent<MeshFilter>();
-            MeshRenderer renderer = surface.AddComponent<MeshRenderer>();
+            surface.AddComponent<MeshRenderer>();
             meshFilter.mesh = mesh;
             surface.transform.position = position;
             surface.transform.rotation = rotation;
@@ -59,7 +57,7 @@ namespace GameCore.Geometry
             Mesh mesh = BuildQuadMesh(vertices);
             GameObject surface = new GameObject("quad");
             MeshFilter meshFilter = surface.AddComponent<MeshFilter>();
-            MeshRenderer renderer = surface.AddComponent<MeshRenderer>();
+            surface.AddComponent<MeshRenderer>();
             meshFilter.mesh = mesh;
             surface.transform.rotation = rotation;
             surface.transform.position = position;

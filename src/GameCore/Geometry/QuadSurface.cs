@@ -182,9 +182,7 @@ namespace GameCore.Geometry
                 return null;
             }
 
-            int triangleIndex = hit.triangleIndex;
-
-            return ExtractQuad(triangleIndex, generateMeshCollider);
+            return ExtractQuad(hit.triangleIndex, generateMeshCollider);
         }
 
         public GameObject ExtractQuad(int triangleIndex, bool generateMeshCollider = true)

@@ -88,8 +88,7 @@ namespace GameCore.SerializationSpace {
             try {
                 using (MemoryStream memoryStream = new MemoryStream(input)) {
                     // Any failure, including a cast to the wrong T, returns default(T).
-                    T data = (T)Serializer.Deserialize(memoryStream);
-                    return data;
+                    return (T)Serializer.Deserialize(memoryStream);
                 }
             } catch (Exception ex) {
                 Debug.Log(ex);

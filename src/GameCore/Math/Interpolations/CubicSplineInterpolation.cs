@@ -25,7 +25,6 @@ namespace GameCore.Math.Interpolations {
         }
 
         public override double? Interpolate(Double p) {
-            double? ReturnValue = 0;
             if(baseset) {
                 int n = len - 1;
                 double[] h = X.Diff();
@@ -34,8 +33,6 @@ namespace GameCore.Math.Interpolations {
                 double[] CT = Enumerable.Repeat(3D, F.Length).ToArray();
 
                 double[] _d = F.Diff().Scale(CT, true);
-
-                double[] yn = Y;
 
                 double[,] A = new double[n - 1, n - 1];
                 double[] Ad = new double[n - 1];// 2*sum of adjacent h from 1 to n
@@ -49,10 +46,9 @@ namespace GameCore.Math.Interpolations {
                         A[i, i + 1] = h[i + 1];
                         A[i + 1, i] = h[i + 1];
                     }
-                    double[] Di = new double[n + 2];
                     // Di[0] and Di[n] stay zero; only the interior entries come from the
                     // tridiagonal solve.
-                    Di = Enumerable.Repeat(0D, n + 1).ToArray();
+                    double[] Di = Enumerable.Repeat(0D, n + 1).ToArray();
 
                     Tridiagonal T = new Tridiagonal();
 
@@ -97,9 +93,7 @@ namespace GameCore.Math.Interpolations {
                     NearestNx = p - X[i_];
                     
                     // Horner form of y + b*dx + Di*dx^2 + d*dx^3.
-                    ReturnValue = (yn[i_] + (double)NearestNx * (b[i_] + (double)NearestNx * (Di[i_] + (double)NearestNx * d[i_])));
-
-                    return ReturnValue;
+                    return (Y[i_] + (double)NearestNx * (b[i_] + (double)NearestNx * (Di[i_] + (double)NearestNx * d[i_])));
                 } else {
                     return null;
                 }

@@ -138,9 +138,7 @@ namespace GameCore.Math.Interpolations
         /// </summary>
         public Interpolation(Dictionary<double, double> nodes, bool _checkSorted)
         {
-            double[] tmpX = nodes.Keys.ToArray();
-            double[] tmpY = nodes.Values.ToArray();
-            SetValues(tmpX, tmpY, _checkSorted);
+            SetValues(nodes.Keys.ToArray(), nodes.Values.ToArray(), _checkSorted);
         }
 
         public Interpolation(double[] _x, double[] _y, bool _checkSorted)

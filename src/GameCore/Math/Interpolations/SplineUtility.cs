@@ -15,8 +15,7 @@ namespace GameCore.Math.Interpolations
             var i = Cast01Index(step, lenght);
             var back = i*factor;
 
-            var result = (step - back)*lenght;
-            return result;
+            return (step - back)*lenght;
         }
         
         public static int Cast01Index(float step, int lenght)
