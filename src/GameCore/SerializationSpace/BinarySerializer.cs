@@ -125,7 +125,6 @@ namespace GameCore.SerializationSpace {
         }
 
         private static IEnumerator AsyncDeserializeCoro<T>(String input, Action<T> DoneAction, Action<String> FailAction) {
-            Reset();
             string errorMessage = String.Empty;
             T result = default(T);
             if (String.IsNullOrEmpty(input)) {
