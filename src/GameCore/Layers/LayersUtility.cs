@@ -34,22 +34,12 @@ namespace GameCore.Layers
         /// </summary>
         public static bool IncludeLayers(this LayerMask mask, params string[] layerNames)
         {
-            for (int i = 0; i < layerNames.Length; i++)
-            {
-                int layer = LayerMask.NameToLayer(layerNames[i]);
-                if (layer < 0 || (mask.value & 1 << layer) == 0) return false;
-            }
-            return true;
+            return Include(mask, layerNames);
         }
 
         public static bool IncludeLayers(this LayerMask mask, params int[] layers)
         {
-            for (int i = 0; i < layers.Length; i++)
-            {
-                int layerValue = 1 << layers[i];
-                if ((mask.value & layerValue) == 0) return false;
-            }
-            return true;
+            return Include(mask, layers);
         }
 
     }
